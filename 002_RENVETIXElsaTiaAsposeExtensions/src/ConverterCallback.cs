@@ -99,7 +99,19 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
         /// <summary>
         /// can not convert, system ran out of memory
         /// </summary>
-        OUTOFMEMORY
+        OUTOFMEMORY,
+        /// <summary>
+        /// can not convert, the message tells why
+        /// </summary>
+        ERROR,
+        /// <summary>
+        /// can not read or write the project's document
+        /// </summary>
+        INVALIDCODESNAPPROJECT,
+        /// <summary>
+        /// the target file of an export is not usable
+        /// </summary>
+        UndefinedHtmlTargetfile
     }
 
     /// <summary>

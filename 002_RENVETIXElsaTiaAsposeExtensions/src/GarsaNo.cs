@@ -56,15 +56,20 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
         }
 
         /// <summary>
+        /// The numbered pages' head, up to the body's start tag, which has id 0.
+        /// </summary>
+        protected const String emptyPageHead = "<html>\n<head>\n<meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\" />\n<meta http-equiv=\"Content-Style-Type\" content=\"text/css\" />\n" + // yes this really needs to be done!
+                "<style type='text/css'>\np {\nmargin-top: 0;\nmargin-bottom: 0;\n}\n.pre-ws {\nwhite-space:pre-wrap;\n}\n</style>\n" +
+                "<title>ElsaTia</title>\n</head>\n" + 
+                "<body style=\"white-space:pre-wrap\" id=\"0\">"; // yes this really needs to be done!
+
+        /// <summary>
         /// Writes a page with a single empty paragraph; ids 0 to 3 number body, p, span and br in
         /// order. File.WriteAllText writes UTF-8 without a BOM, matching the charset meta.
         /// </summary>
         public void saveEmpty(String outfile)
         {
-            String stuff = "<html>\n<head>\n<meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\" />\n<meta http-equiv=\"Content-Style-Type\" content=\"text/css\" />\n" + // yes this really needs to be done!
-                "<style type='text/css'>\np {\nmargin-top: 0;\nmargin-bottom: 0;\n}\n.pre-ws {\nwhite-space:pre-wrap;\n}\n</style>\n" +
-                "<title>ElsaTia</title>\n</head>\n" + 
-                "<body style=\"white-space:pre-wrap\" id=\"0\">"+ // yes this really needs to be done!
+            String stuff = emptyPageHead +
                 "<p id=\"1\">"+
                 "<span id=\"2\">"+
                 "<br id=\"3\"/>"+

@@ -49,7 +49,7 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
             {
                 if (cex.Message == "Please provide password for the Workbook file.")
                 {
-                    callback?.exception(Exceptions.PASSWORD_PROTECTED);
+                    callback?.exception(Exceptions.PROTECTED);
                 }
                 result = false;
             }

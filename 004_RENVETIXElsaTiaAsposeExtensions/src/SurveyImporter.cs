@@ -129,7 +129,7 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
                 // differently ends the run without the callback.
                 if (cex.Message == "Please provide password for the Workbook file.")
                 {
-                    callback?.exception(Exceptions.PASSWORD_PROTECTED);
+                    callback?.exception(Exceptions.PROTECTED);
                 }
                 return;
             }

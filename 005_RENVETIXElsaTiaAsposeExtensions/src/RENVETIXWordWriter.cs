@@ -146,7 +146,7 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 				}
 				catch(OutOfMemoryException) {
 					if (callback != null)
-						callback.exception (Exceptions.LESSMEMORY);
+						callback.exception (Exceptions.OUTOFMEMORY);
 					else
 						Console.WriteLine("Out Of Memory exception");
 

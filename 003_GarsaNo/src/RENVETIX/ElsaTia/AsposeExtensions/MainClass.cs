@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 
-using ElsaTia.HTMLConverter.RENVETIXExporter;
 
 namespace RENVETIX.ElsaTia.AsposeExtensions
 {
@@ -13,9 +12,9 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 		static bool encodingIsSet;
         static void Main(string[] args)
         {
-			RENVETIXExportFormats targetFormat = RENVETIXExportFormats.HTML;
-			SpreadSheetFormats spreadSheetFormat = SpreadSheetFormats.XLS;
-			RENVETIXDocFormats docFormat = RENVETIXDocFormats.DOC;
+			RENVETIXExportFormats targetFormat = RENVETIXExportFormats.AHTML;
+			SpreadSheetFormats spreadSheetFormat = SpreadSheetFormats.EXCEL;
+			RENVETIXDocFormats docFormat = RENVETIXDocFormats.REPORTDOC;
 			string workPath = "";
             string sourceFilepath;
 			string outputPath = "";
@@ -61,12 +60,12 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
                     // the target and the last delimiter argument decides the separator.
                     if (arg == "survey=;" || arg == "survey")
                     {
-                        targetFormat = RENVETIXExportFormats.SurveyOODocument;
+                        targetFormat = RENVETIXExportFormats.SURVEY;
                         csvSeparator = ';';
                     }
                     else if (arg == "survey=,")
                     {
-                        targetFormat = RENVETIXExportFormats.SurveyOODocument;
+                        targetFormat = RENVETIXExportFormats.SURVEY;
                         csvSeparator = ',';
                     } else if(arg.StartsWith("logpath=")) {
                         // The value must be wrapped in single quotes, as in logpath='/a/b';
@@ -87,11 +86,11 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 						if (filepath.StartsWith ("'") && filepath.EndsWith ("'"))
 							filepath = filepath.Substring (1, filepath.Length-2);
 						filepath = filepath.Replace ("\\'", "'");
-                        spreadSheetFormat = SpreadSheetFormats.XLS;
+                        spreadSheetFormat = SpreadSheetFormats.EXCEL;
                         try
                         {
 							Helper.Log ("filepath given:" + filepath);
-                            targetFormat = RENVETIXExportFormats.SpreadSheet;
+                            targetFormat = RENVETIXExportFormats.REPORTEXCEL;
 							outputPath = filepath;
                         }
                         catch (Exception ex)
@@ -108,9 +107,9 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 							filepath = filepath.Substring (1, filepath.Length-2);
 						filepath = filepath.Replace ("\\'", "'");
 
-						spreadSheetFormat = SpreadSheetFormats.ODS;
+						spreadSheetFormat = SpreadSheetFormats.OPENOFFICE;
 						outputPath = filepath;
-						targetFormat = RENVETIXExportFormats.SpreadSheet;
+						targetFormat = RENVETIXExportFormats.REPORTEXCEL;
 
 
 					}
@@ -122,9 +121,9 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 							filepath = filepath.Substring (1, filepath.Length-2);
 						filepath = filepath.Replace ("\\'", "'");
 
-                        spreadSheetFormat = SpreadSheetFormats.CVS;
+                        spreadSheetFormat = SpreadSheetFormats.CSV;
                         outputPath = filepath;
-                        targetFormat = RENVETIXExportFormats.SpreadSheet;
+                        targetFormat = RENVETIXExportFormats.REPORTEXCEL;
                         
                     } else if (arg.StartsWith("delimiter=")) {
 						string[] args1 = arg.Split(new char[]{'='});
@@ -139,8 +138,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 							filepath = filepath.Substring (1, filepath.Length-2);
 						filepath = filepath.Replace ("\\'", "'");
 
-                        targetFormat = RENVETIXExportFormats.RENVETIXDocument;
-						docFormat = RENVETIXDocFormats.DOC;
+                        targetFormat = RENVETIXExportFormats.REPORTWORD;
+						docFormat = RENVETIXDocFormats.REPORTDOC;
 						outputPath = filepath;
 					} else if(arg.StartsWith("encoding=")) {
 						string[] args1 = arg.Split(new char[]{'='});
@@ -161,8 +160,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 							filepath = filepath.Substring (1, filepath.Length-2);
 						filepath = filepath.Replace ("\\'", "'");
 
-						targetFormat = RENVETIXExportFormats.RENVETIXDocument;
-						docFormat = RENVETIXDocFormats.DOCX;
+						targetFormat = RENVETIXExportFormats.REPORTWORD;
+						docFormat = RENVETIXDocFormats.REPORTDOCX;
 						outputPath = filepath;
 					} else if(arg.StartsWith("exportHTML=")) {
 						string filepath = arg.Substring("exportHTML=".Length);
@@ -172,8 +171,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 						filepath = filepath.Replace ("\\'", "'");
 
 						outputPath = filepath;
-						targetFormat = RENVETIXExportFormats.RENVETIXDocument;
-						docFormat = RENVETIXDocFormats.HTML;
+						targetFormat = RENVETIXExportFormats.REPORTWORD;
+						docFormat = RENVETIXDocFormats.REPORTHTML;
 					}
 
 					else if(arg.StartsWith("exportOpenOffice=")) {
@@ -184,8 +183,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 						filepath = filepath.Replace ("\\'", "'");
 
 						outputPath = filepath;
-						targetFormat = RENVETIXExportFormats.RENVETIXDocument;
-						docFormat = RENVETIXDocFormats.OpenOffice;
+						targetFormat = RENVETIXExportFormats.REPORTWORD;
+						docFormat = RENVETIXDocFormats.REPORTOPENOFFICE;
 					}
 					else if(arg.StartsWith("exportPDF=")) {
 						string filepath = arg.Substring("exportPDF=".Length);
@@ -195,10 +194,10 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 						filepath = filepath.Replace ("\\'", "'");
 
 						outputPath = filepath;
-						targetFormat = RENVETIXExportFormats.RENVETIXDocument;
-						docFormat = RENVETIXDocFormats.PDF;
+						targetFormat = RENVETIXExportFormats.REPORTWORD;
+						docFormat = RENVETIXDocFormats.REPORTPDF;
 					} else if(arg == "adoc") {
-						targetFormat = RENVETIXExportFormats.Sqlite;
+						targetFormat = RENVETIXExportFormats.F4;
 					}
                 }
             }
@@ -206,7 +205,7 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
             switch (targetFormat)
             {
                 //SURVEY
-                case RENVETIXExportFormats.SurveyOODocument:
+                case RENVETIXExportFormats.SURVEY:
                     {
 
                         SurveyImporter importer = new SurveyImporter(cb);
@@ -221,7 +220,7 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
                         break;
                     }
 
-				case RENVETIXExportFormats.Sqlite:
+				case RENVETIXExportFormats.F4:
 					{
 						SSDF4Converter garsaNo = new SSDF4Converter(cb);
 						// The result file name is a new GUID with no extension, placed inside the
@@ -231,14 +230,14 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 						break;
 					}
 				//SPREADSHEET
-				case RENVETIXExportFormats.SpreadSheet:
+				case RENVETIXExportFormats.REPORTEXCEL:
 					{
 						RENVETIXExcelWriter exporter = new RENVETIXExcelWriter(cb);
 						exporter.exportExcel(sourceFilepath, outputPath, spreadSheetFormat, csvSeparator);
 						break;
 					}
 				//RENVETIX as Word / ODF / HTML
-				case RENVETIXExportFormats.RENVETIXDocument:
+				case RENVETIXExportFormats.REPORTWORD:
 					{
 						RENVETIXWordWriter exporter = new RENVETIXWordWriter(cb);
                         
