@@ -165,6 +165,10 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 											currentState = ParserStates.TEXTCOLOR;
 										} else if (reader.Name == "backgroundcolor") {
 											currentState = ParserStates.BACKGROUNDCOLOR;
+										} else if (reader.Name == "xspan") {
+											currentState = ParserStates.XSPAN;
+										} else if (reader.Name == "yspan") {
+											currentState = ParserStates.YSPAN;
 										} else if (reader.Name == "italic") {
 											// Italic, bold and alignment tags change the style
 											// right away and leave the state unchanged, so the
@@ -179,9 +183,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 										} else if (reader.Name == "right") {
 											cellStyle.HorizontalAlignment = TextAlignmentType.Right;
 										} else {
-											// Any other tag, including xspan and yspan, drops the
-											// state to SHEET, so text inside it is not written to
-											// the cell.
+											// Any other tag drops the state to SHEET, so text
+											// inside it is not written to the cell.
 											currentState = ParserStates.SHEET;
 										}
 									}
