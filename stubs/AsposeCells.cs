@@ -328,29 +328,12 @@ namespace Aspose.Cells
                 body.Add(table);
             }
             const string type = "application/vnd.oasis.opendocument.spreadsheet";
-            using (var stream = File.Create(file))
-            {
-                // The mimetype comes first and stored, which ZipArchive does not do (it deflates even at NoCompression),
-                // so a zip of just that entry is written by hand; ZipArchive adds the rest.
-                byte[] name = Encoding.ASCII.GetBytes("mimetype"), data = Encoding.ASCII.GetBytes(type);
-                uint crc = ~data.Aggregate(0xFFFFFFFFu, (c, b) => Enumerable.Range(0, 8).Aggregate(c ^ b, (x, i) => x >> 1 ^ 0xEDB88320u & (uint)-(x & 1)));
-                var w = new BinaryWriter(stream);
-                Action common = () => { w.Write(0L); w.Write(crc); w.Write(data.Length); w.Write(data.Length); w.Write((short)name.Length); };
-                w.Write(0x04034B50); w.Write((short)10); common(); w.Write((short)0); w.Write(name); w.Write(data);
-                w.Write(0x02014B50); w.Write((short)20); w.Write((short)10); common(); w.Write(0L); w.Write(0L); w.Write(name);
-                w.Write(0x06054B50); w.Write(0); w.Write((short)1); w.Write((short)1); w.Write(46 + name.Length); w.Write(30 + name.Length + data.Length); w.Write((short)0);
-                w.Flush();
-                using (var zip = new ZipArchive(stream, ZipArchiveMode.Update))
-                {
-                    using (var m = new StreamWriter(zip.CreateEntry("META-INF/manifest.xml").Open()))
-                        m.Write("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<manifest:manifest xmlns:manifest=\"urn:oasis:names:tc:opendocument:xmlns:manifest:1.0\" manifest:version=\"1.2\">\n"
-                            + " <manifest:file-entry manifest:full-path=\"/\" manifest:version=\"1.2\" manifest:media-type=\"" + type + "\"/>\n"
-                            + " <manifest:file-entry manifest:full-path=\"content.xml\" manifest:media-type=\"text/xml\"/>\n</manifest:manifest>\n");
-                    using (var c = new StreamWriter(zip.CreateEntry("content.xml").Open()))
-                        new XDocument(new XElement(O + "document-content", new XAttribute(XNamespace.Xmlns + "office", O), new XAttribute(XNamespace.Xmlns + "table", T),
-                            new XAttribute(XNamespace.Xmlns + "text", X), new XAttribute(O + "version", "1.2"), new XElement(O + "body", body))).Save(c);
-                }
-            }
+            Words.WordsWriter.WriteZip(file, "mimetype", type,
+                "META-INF/manifest.xml", "<manifest:manifest xmlns:manifest=\"urn:oasis:names:tc:opendocument:xmlns:manifest:1.0\" manifest:version=\"1.2\">\n"
+                    + " <manifest:file-entry manifest:full-path=\"/\" manifest:version=\"1.2\" manifest:media-type=\"" + type + "\"/>\n"
+                    + " <manifest:file-entry manifest:full-path=\"content.xml\" manifest:media-type=\"text/xml\"/>\n</manifest:manifest>\n",
+                "content.xml", new XElement(O + "document-content", new XAttribute(XNamespace.Xmlns + "office", O), new XAttribute(XNamespace.Xmlns + "table", T),
+                    new XAttribute(XNamespace.Xmlns + "text", X), new XAttribute(O + "version", "1.2"), new XElement(O + "body", body)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
         }
     }
 

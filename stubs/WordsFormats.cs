@@ -434,16 +434,33 @@ namespace Aspose.Words
             return rtf.Append('}').ToString();
         }
 
-        /// <summary>A zip of the named parts, in order; a part named mimetype is stored uncompressed, as ODF asks.</summary>
-        static void WriteZip(string fileName, params string[] namesAndContents)
+        /// <summary>
+        /// A zip of the named parts, in order. ODF asks for its mimetype part first and stored, which
+        /// ZipArchive does not do (it deflates even at NoCompression), so a zip of just that part is
+        /// written by hand and ZipArchive adds the rest.
+        /// </summary>
+        internal static void WriteZip(string fileName, params string[] namesAndContents)
         {
-            using (ZipArchive zip = new ZipArchive(File.Create(fileName), ZipArchiveMode.Create))
+            using (FileStream stream = File.Create(fileName))
             {
-                for (int i = 0; i < namesAndContents.Length; i += 2)
+                int first = 0;
+                if (namesAndContents[0] == "mimetype")
                 {
-                    ZipArchiveEntry entry = zip.CreateEntry(namesAndContents[i], namesAndContents[i] == "mimetype" ? CompressionLevel.NoCompression : CompressionLevel.Optimal);
-                    using (StreamWriter writer = new StreamWriter(entry.Open(), new UTF8Encoding(false)))
-                        writer.Write((namesAndContents[i] == "mimetype" ? "" : "<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\n") + namesAndContents[i + 1]);
+                    byte[] name = Encoding.ASCII.GetBytes("mimetype"), data = Encoding.ASCII.GetBytes(namesAndContents[1]);
+                    uint crc = ~data.Aggregate(0xFFFFFFFFu, (c, b) => Enumerable.Range(0, 8).Aggregate(c ^ b, (x, i) => x >> 1 ^ 0xEDB88320u & (uint)-(x & 1)));
+                    BinaryWriter w = new BinaryWriter(stream);
+                    Action common = () => { w.Write(0L); w.Write(crc); w.Write(data.Length); w.Write(data.Length); w.Write((short)name.Length); };
+                    w.Write(0x04034B50); w.Write((short)10); common(); w.Write((short)0); w.Write(name); w.Write(data);
+                    w.Write(0x02014B50); w.Write((short)20); w.Write((short)10); common(); w.Write(0L); w.Write(0L); w.Write(name);
+                    w.Write(0x06054B50); w.Write(0); w.Write((short)1); w.Write((short)1); w.Write(46 + name.Length); w.Write(30 + name.Length + data.Length); w.Write((short)0);
+                    w.Flush();
+                    first = 2;
+                }
+                using (ZipArchive zip = new ZipArchive(stream, first == 0 ? ZipArchiveMode.Create : ZipArchiveMode.Update))
+                {
+                    for (int i = first; i < namesAndContents.Length; i += 2)
+                        using (StreamWriter writer = new StreamWriter(zip.CreateEntry(namesAndContents[i]).Open(), new UTF8Encoding(false)))
+                            writer.Write("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\n" + namesAndContents[i + 1]);
                 }
             }
         }
