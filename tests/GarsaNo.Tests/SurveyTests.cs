@@ -85,7 +85,7 @@ namespace GarsaNo.Tests
         }
 
         [Fact]
-        public void XlsAndCommaCsvSourcesImport()
+        public void XlsAndCommaCsvWithItsEncodingImport()
         {
             string source = Source("survey.xls"), work;
             using (var file = File.Create(source)) Book(new[] { "!name", "&date", "score", "sum" }, "Cara", new DateTime(2021, 3, 4), 2.5, "=1+2").Write(file);
@@ -94,7 +94,10 @@ namespace GarsaNo.Tests
             Assert.Equal(new[] { "Cara", "2021-03-04T00:00:00" }, Attributes(documents.Single(), "name", "cDate"));
             Assert.Equal(new[] { "2.5", "3" }, Names(documents[0], "quotations"));
 
-            Import(Source("survey.csv", "!name,answer\r\nDora,\"yes, surely\"\r\n"), out work, out documents, "survey=,");
+            source = Source("survey.csv");
+            File.WriteAllText(source, "!name,answer\r\nDo\u00f1a,\"yes, surely\"\r\n", Encoding.GetEncoding(1252));
+            Import(source, out work, out documents, "survey=,", "encoding=1252");
+            Assert.Equal("Do\u00f1a", (string)documents.Single().Attribute("name"));
             Assert.Equal(new[] { "yes, surely" }, Names(documents.Single(), "quotations"));
         }
 
