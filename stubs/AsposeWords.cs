@@ -34,6 +34,7 @@ namespace Aspose.Words
     {
         public IWarningCallback WarningCallback { get; set; }
         public LoadFormat LoadFormat { get; set; }
+        /// <summary>Kept for the caller; the stand-in reads no encrypted documents, which are an unknown format to it.</summary>
         public string Password { get; set; }
     }
 
