@@ -146,8 +146,7 @@ namespace Aspose.Cells
         void ReadOds(string file)
         {
             XDocument content;
-            using (var zip = new ZipArchive(File.OpenRead(file)))
-            using (var stream = zip.GetEntry("content.xml").Open()) content = XDocument.Load(stream);
+            using (var zip = new ZipArchive(File.OpenRead(file))) content = Words.WordsReader.Part(zip, "content.xml");
             foreach (XElement table in content.Descendants(T + "table"))
             {
                 Cells cells = AddSheet((string)table.Attribute(T + "name"));

@@ -49,11 +49,14 @@ namespace Aspose.Words
             }
             else if (loadFormat == LoadFormat.Html || Regex.IsMatch(start, "^<|<html", RegexOptions.IgnoreCase))
                 ReadHtml(document, Decode(data), folder);
-            else if (data.Contains((byte)0) || Decode(data).Contains('\uFFFD'))
-                throw new UnsupportedFileFormatException("Unknown file format: the stand-in reads RTF, DOCX, ODT, HTML and plain text.");
             else
-                foreach (string line in Regex.Split(Decode(data), "\r\n|\r|\n"))
+            {
+                string text = Decode(data);
+                if (data.Contains((byte)0) || text.Contains('\uFFFD'))
+                    throw new UnsupportedFileFormatException("Unknown file format: the stand-in reads RTF, DOCX, ODT, HTML and plain text.");
+                foreach (string line in Regex.Split(text, "\r\n|\r|\n"))
                     AddText(document.Paragraphs.AddNew(), line, false, false);
+            }
         }
 
         static string Decode(byte[] data)
