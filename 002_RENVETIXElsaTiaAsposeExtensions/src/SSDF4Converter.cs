@@ -90,9 +90,9 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
                     if (hashIndex > -1)
                     {
                         sbText.Append(text.Substring(0, hashIndex));
-                        // The length assumes one character after the closing '#', which is
-                        // dropped: for "ab#05#x", hashIndex 2 gives time code "05" and text "ab".
-                        sbTimeCode.Append(text.Substring(hashIndex+1, text.Length - hashIndex - 3));
+                        // The time code is what stands between the two '#', whatever follows the
+                        // closing one: for "ab#05#x", hashIndex 2 gives time code "05" and text "ab".
+                        sbTimeCode.Append(text.Substring(hashIndex+1, text.IndexOf('#', hashIndex+1) - hashIndex - 1));
                         trans.addTimeCode(sbTimeCode.ToString(), sbText.ToString());
                     }
                     else

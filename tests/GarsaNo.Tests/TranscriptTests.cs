@@ -13,7 +13,7 @@ namespace GarsaNo.Tests
         {
             string temp = Run.Folder();
             string source = Path.Combine(temp, "talk.rtf");
-            File.WriteAllText(source, "{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0 Arial;}}\\f0 Media: file:///media/talk.mp3, recorded\\par Hello there#00:00:05#.\\par Caf\\'e9 talk#00:01:10#.\\par untimed line\\par}");
+            File.WriteAllText(source, "{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0 Arial;}}\\f0 Media: file:///media/talk.mp3, recorded\\par Hello there#00:00:05#.\\par Caf\\'e9 talk#00:01:10#\\par untimed line\\par}");
 
             string printed = Run.Main(source, temp, "adoc");
 
