@@ -107,6 +107,10 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 											xSpan = 1;
 											ySpan = 1;
 
+										} else {
+											// A later CSV sheet goes on in the first worksheet,
+											// its rows after the rows written so far.
+											currentState = ParserStates.SHEET;
 										}
 									}
 									// Zero is ParserStates.NOTHING, so row and column tags outside

@@ -72,13 +72,13 @@ namespace GarsaNo.Tests
         }
 
         [Fact]
-        public void TextUsesTheDelimiterAndGoesOnPastAWrongInteger()
+        public void TextUsesTheDelimiterTakesLaterSheetsAndGoesOnPastAWrongInteger()
         {
             string output = Path.Combine(Run.Folder(), "out.csv");
             string printed = Export("<report><sheet name=\"S\"><row><col>a,b</col><col type=\"integer\">x</col><col type=\"float\">1.5</col></row>"
-                + "<row><col>c \"d\"</col></row></sheet></report>", "writeCVS", output, "delimiter=,");
+                + "<row><col>c \"d\"</col></row></sheet><sheet name=\"T\"><row><col>e</col></row></sheet></report>", "writeCVS", output, "delimiter=,");
             Assert.Contains("exceptionInfo: wrong format, expected Integer, got :x", printed);
-            Assert.Equal(new[] { "\"a,b\",,1.5", "\"c \"\"d\"\"\",," }, File.ReadAllLines(output));
+            Assert.Equal(new[] { "\"a,b\",,1.5", "\"c \"\"d\"\"\",,", "e,," }, File.ReadAllLines(output));
         }
     }
 }
