@@ -132,7 +132,9 @@ namespace Aspose.Words
             string src = HtmlEntity.DeEntitize(img.GetAttributeValue("src", ""));
             Shape shape = new Shape { Width = img.GetAttributeValue("width", 0), Height = img.GetAttributeValue("height", 0) };
             Match data = Regex.Match(src, "^data:image/(\\w+);base64,(.*)$", RegexOptions.Singleline);
-            string file = folder == null || data.Success || src.Contains("://") ? null : Path.Combine(folder, Uri.UnescapeDataString(src));
+            string path = Uri.UnescapeDataString(src);
+            string file = data.Success || Regex.IsMatch(src, "^https?://", RegexOptions.IgnoreCase) ? null : src.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? new Uri(src).LocalPath
+                : folder != null || Path.IsPathRooted(path) ? Path.Combine(folder ?? "", path) : null;
             if (data.Success)
             {
                 shape.ImageBytes = Convert.FromBase64String(data.Groups[2].Value);
@@ -289,8 +291,12 @@ namespace Aspose.Words
                 return;
             }
             foreach (Shape shape in document.GetChildNodes(NodeType.Shape, true))
-                document.Warn("Left out an image: the stand-in writes images to HTML only.");
+                if (shape.Url != null || saveOptions.SaveFormat == SaveFormat.Pdf || saveOptions.SaveFormat == SaveFormat.Doc)
+                    document.Warn("Left out an image: the stand-in writes linked images to HTML only, and images to HTML, DOCX and ODT.");
             PageSetup page = document.FirstSection.PageSetup;
+            List<Shape> pictures = document.GetChildNodes(NodeType.Shape, true).Cast<Shape>().Where(shape => shape.Url == null).ToList();
+            Func<int, string> part = i => "image" + (i + 1) + pictures[i].Extension;
+            Func<int, string> mediaType = i => "image/" + pictures[i].Extension.TrimStart('.').ToLowerInvariant().Replace("jpg", "jpeg");
             switch (saveOptions.SaveFormat)
             {
                 case SaveFormat.Pdf:
@@ -298,22 +304,26 @@ namespace Aspose.Words
                         page.PageWidth, page.PageHeight, page.TopMargin, page.RightMargin, page.BottomMargin, page.LeftMargin);
                     break;
                 case SaveFormat.Docx:
-                    WriteZip(fileName,
+                    WriteZip(fileName, new object[] {
                         "[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/>"
-                            + "<Override PartName=\"/word/document.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml\"/><Override PartName=\"/word/settings.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.settings+xml\"/></Types>",
+                            + "<Override PartName=\"/word/document.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml\"/><Override PartName=\"/word/settings.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.settings+xml\"/>"
+                            + string.Concat(pictures.Select((p, i) => "<Override PartName=\"/word/media/" + part(i) + "\" ContentType=\"" + mediaType(i) + "\"/>")) + "</Types>",
                         "_rels/.rels", Relationships("officeDocument", "word/document.xml"),
-                        "word/_rels/document.xml.rels", Relationships("settings", "settings.xml"),
+                        "word/_rels/document.xml.rels", Relationships("settings", "settings.xml", pictures.Select((p, i) => "media/" + part(i))),
                         "word/settings.xml", "<w:settings " + WordNamespace + ">" + (document.ViewOptions.ViewType == ViewType.PageLayout ? "<w:view w:val=\"print\"/>" : "") + "</w:settings>",
-                        "word/document.xml", DocxBody(document, page));
+                        "word/document.xml", DocxBody(document, page, pictures) }
+                        .Concat(pictures.SelectMany((p, i) => new object[] { "word/media/" + part(i), p.ImageBytes })).ToArray());
                     break;
                 case SaveFormat.Odt:
-                    WriteZip(fileName,
+                    WriteZip(fileName, new object[] {
                         "mimetype", "application/vnd.oasis.opendocument.text",
                         "META-INF/manifest.xml", "<manifest:manifest xmlns:manifest=\"urn:oasis:names:tc:opendocument:xmlns:manifest:1.0\" manifest:version=\"1.2\"><manifest:file-entry manifest:full-path=\"/\" manifest:media-type=\"application/vnd.oasis.opendocument.text\"/>"
-                            + "<manifest:file-entry manifest:full-path=\"content.xml\" manifest:media-type=\"text/xml\"/><manifest:file-entry manifest:full-path=\"styles.xml\" manifest:media-type=\"text/xml\"/></manifest:manifest>",
+                            + "<manifest:file-entry manifest:full-path=\"content.xml\" manifest:media-type=\"text/xml\"/><manifest:file-entry manifest:full-path=\"styles.xml\" manifest:media-type=\"text/xml\"/>"
+                            + string.Concat(pictures.Select((p, i) => "<manifest:file-entry manifest:full-path=\"Pictures/" + part(i) + "\" manifest:media-type=\"" + mediaType(i) + "\"/>")) + "</manifest:manifest>",
                         "styles.xml", string.Format(CultureInfo.InvariantCulture, "<office:document-styles " + OfficeNamespaces + "><office:automatic-styles><style:page-layout style:name=\"pm1\"><style:page-layout-properties fo:page-width=\"{0}pt\" fo:page-height=\"{1}pt\" fo:margin-top=\"{2}pt\" fo:margin-right=\"{3}pt\" fo:margin-bottom=\"{4}pt\" fo:margin-left=\"{5}pt\"/></style:page-layout></office:automatic-styles>"
                             + "<office:master-styles><style:master-page style:name=\"Standard\" style:page-layout-name=\"pm1\"/></office:master-styles></office:document-styles>", page.PageWidth, page.PageHeight, page.TopMargin, page.RightMargin, page.BottomMargin, page.LeftMargin),
-                        "content.xml", OdtBody(document));
+                        "content.xml", OdtBody(document, pictures) }
+                        .Concat(pictures.SelectMany((p, i) => new object[] { "Pictures/" + part(i), p.ImageBytes })).ToArray());
                     break;
                 default:
                     File.WriteAllText(fileName, Rtf(document, page), Encoding.ASCII);
@@ -361,9 +371,20 @@ namespace Aspose.Words
             File.WriteAllText(fileName, html.Append("</body>\n</html>").ToString());
         }
 
-        static string Relationships(string type, string target)
+        /// <summary>The relationship rId1 of this type, then rId2 on to each picture given.</summary>
+        static string Relationships(string type, string target, IEnumerable<string> images = null)
         {
-            return "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/" + type + "\" Target=\"" + target + "\"/></Relationships>";
+            return "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/" + type + "\" Target=\"" + target + "\"/>"
+                + string.Concat((images ?? new string[0]).Select((image, i) => "<Relationship Id=\"rId" + (i + 2) + "\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/image\" Target=\"" + image + "\"/>")) + "</Relationships>";
+        }
+
+        /// <summary>The picture's size in pixels: as the source gave it, else the image's own.</summary>
+        static System.Drawing.Size Size(Shape shape)
+        {
+            if (shape.Width > 0 && shape.Height > 0)
+                return new System.Drawing.Size(shape.Width, shape.Height);
+            using (System.Drawing.Image image = System.Drawing.Image.FromStream(new MemoryStream(shape.ImageBytes)))
+                return image.Size;
         }
 
         static IEnumerable<Run> Runs(Paragraph paragraph)
@@ -371,15 +392,25 @@ namespace Aspose.Words
             return paragraph.Items.OfType<Run>();
         }
 
-        static string DocxBody(Document document, PageSetup page)
+        static string DocxBody(Document document, PageSetup page, List<Shape> pictures)
         {
-            StringBuilder body = new StringBuilder("<w:document " + WordNamespace + "><w:body>");
+            StringBuilder body = new StringBuilder("<w:document " + WordNamespace + " xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\" xmlns:wp=\"http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing\" xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:pic=\"http://schemas.openxmlformats.org/drawingml/2006/picture\"><w:body>");
             foreach (Paragraph paragraph in document.Paragraphs)
             {
                 body.Append("<w:p>");
-                foreach (Run run in Runs(paragraph))
-                    body.Append("<w:r>").Append(run.Bold || run.Italic ? "<w:rPr>" + (run.Bold ? "<w:b/>" : "") + (run.Italic ? "<w:i/>" : "") + "</w:rPr>" : "")
+                foreach (Node item in paragraph.Items)
+                {
+                    Run run = item as Run;
+                    int picture = pictures.IndexOf(item as Shape) + 1;
+                    // an inline picture, its size in EMU (9525 a pixel)
+                    if (picture > 0)
+                        body.AppendFormat("<w:r><w:drawing><wp:inline><wp:extent cx=\"{0}\" cy=\"{1}\"/><wp:docPr id=\"{2}\" name=\"Picture {2}\"/><a:graphic><a:graphicData uri=\"http://schemas.openxmlformats.org/drawingml/2006/picture\"><pic:pic><pic:nvPicPr><pic:cNvPr id=\"{2}\" name=\"Picture {2}\"/><pic:cNvPicPr/></pic:nvPicPr>"
+                            + "<pic:blipFill><a:blip r:embed=\"rId{3}\"/><a:stretch><a:fillRect/></a:stretch></pic:blipFill><pic:spPr><a:xfrm><a:off x=\"0\" y=\"0\"/><a:ext cx=\"{0}\" cy=\"{1}\"/></a:xfrm><a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom></pic:spPr></pic:pic></a:graphicData></a:graphic></wp:inline></w:drawing></w:r>",
+                            Size(pictures[picture - 1]).Width * 9525L, Size(pictures[picture - 1]).Height * 9525L, picture, picture + 1);
+                    else if (run != null)
+                        body.Append("<w:r>").Append(run.Bold || run.Italic ? "<w:rPr>" + (run.Bold ? "<w:b/>" : "") + (run.Italic ? "<w:i/>" : "") + "</w:rPr>" : "")
                         .Append("<w:t xml:space=\"preserve\">").Append(SecurityElement.Escape(run.Text).Replace("\t", "</w:t><w:tab/><w:t xml:space=\"preserve\">").Replace("\v", "</w:t><w:br/><w:t xml:space=\"preserve\">")).Append("</w:t></w:r>");
+                }
                 body.Append("</w:p>");
             }
             // sizes in twentieths of a point
@@ -387,9 +418,9 @@ namespace Aspose.Words
                 page.PageWidth * 20, page.PageHeight * 20, page.TopMargin * 20, page.RightMargin * 20, page.BottomMargin * 20, page.LeftMargin * 20).ToString();
         }
 
-        static string OdtBody(Document document)
+        static string OdtBody(Document document, List<Shape> pictures)
         {
-            StringBuilder body = new StringBuilder("<office:document-content " + OfficeNamespaces + "><office:automatic-styles>"
+            StringBuilder body = new StringBuilder("<office:document-content " + OfficeNamespaces + " xmlns:draw=\"urn:oasis:names:tc:opendocument:xmlns:drawing:1.0\" xmlns:svg=\"urn:oasis:names:tc:opendocument:xmlns:svg-compatible:1.0\" xmlns:xlink=\"http://www.w3.org/1999/xlink\"><office:automatic-styles>"
                 + "<style:style style:name=\"T1\" style:family=\"text\"><style:text-properties fo:font-weight=\"bold\"/></style:style>"
                 + "<style:style style:name=\"T2\" style:family=\"text\"><style:text-properties fo:font-style=\"italic\"/></style:style>"
                 + "<style:style style:name=\"T3\" style:family=\"text\"><style:text-properties fo:font-weight=\"bold\" fo:font-style=\"italic\"/></style:style>"
@@ -397,9 +428,18 @@ namespace Aspose.Words
             foreach (Paragraph paragraph in document.Paragraphs)
             {
                 body.Append("<text:p>");
-                foreach (Run run in Runs(paragraph))
-                    body.Append("<text:span").Append(run.Bold || run.Italic ? " text:style-name=\"T" + ((run.Bold ? 1 : 0) + (run.Italic ? 2 : 0)) + "\"" : "").Append('>')
+                foreach (Node item in paragraph.Items)
+                {
+                    Run run = item as Run;
+                    int picture = pictures.IndexOf(item as Shape) + 1;
+                    // sizes in inches at 96 pixels an inch
+                    if (picture > 0)
+                        body.AppendFormat(CultureInfo.InvariantCulture, "<draw:frame draw:name=\"Picture {0}\" text:anchor-type=\"as-char\" svg:width=\"{1:0.###}in\" svg:height=\"{2:0.###}in\"><draw:image xlink:href=\"Pictures/image{0}{3}\" xlink:type=\"simple\" xlink:show=\"embed\" xlink:actuate=\"onLoad\"/></draw:frame>",
+                            picture, Size(pictures[picture - 1]).Width / 96.0, Size(pictures[picture - 1]).Height / 96.0, pictures[picture - 1].Extension);
+                    else if (run != null)
+                        body.Append("<text:span").Append(run.Bold || run.Italic ? " text:style-name=\"T" + ((run.Bold ? 1 : 0) + (run.Italic ? 2 : 0)) + "\"" : "").Append('>')
                         .Append(SecurityElement.Escape(run.Text).Replace("\t", "<text:tab/>").Replace("\v", "<text:line-break/>")).Append("</text:span>");
+                }
                 body.Append("</text:p>");
             }
             return body.Append("</office:text></office:body></office:document-content>").ToString();
@@ -438,18 +478,19 @@ namespace Aspose.Words
         }
 
         /// <summary>
-        /// A zip of the named parts, in order. ODF asks for its mimetype part first and stored, which
+        /// A zip of the named parts, in order: text parts get an XML declaration, byte parts go as
+        /// they are. ODF asks for its mimetype part first and stored, which
         /// ZipArchive does not do (it deflates even at NoCompression), so a zip of just that part is
         /// written by hand and ZipArchive adds the rest.
         /// </summary>
-        internal static void WriteZip(string fileName, params string[] namesAndContents)
+        internal static void WriteZip(string fileName, params object[] namesAndContents)
         {
             using (FileStream stream = File.Create(fileName))
             {
                 int first = 0;
-                if (namesAndContents[0] == "mimetype")
+                if ((string)namesAndContents[0] == "mimetype")
                 {
-                    byte[] name = Encoding.ASCII.GetBytes("mimetype"), data = Encoding.ASCII.GetBytes(namesAndContents[1]);
+                    byte[] name = Encoding.ASCII.GetBytes("mimetype"), data = Encoding.ASCII.GetBytes((string)namesAndContents[1]);
                     uint crc = ~data.Aggregate(0xFFFFFFFFu, (c, b) => Enumerable.Range(0, 8).Aggregate(c ^ b, (x, i) => x >> 1 ^ 0xEDB88320u & (uint)-(x & 1)));
                     BinaryWriter w = new BinaryWriter(stream);
                     Action common = () => { w.Write(0L); w.Write(crc); w.Write(data.Length); w.Write(data.Length); w.Write((short)name.Length); };
@@ -462,8 +503,11 @@ namespace Aspose.Words
                 using (ZipArchive zip = new ZipArchive(stream, first == 0 ? ZipArchiveMode.Create : ZipArchiveMode.Update))
                 {
                     for (int i = first; i < namesAndContents.Length; i += 2)
-                        using (StreamWriter writer = new StreamWriter(zip.CreateEntry(namesAndContents[i]).Open(), new UTF8Encoding(false)))
-                            writer.Write("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\n" + namesAndContents[i + 1]);
+                        using (Stream part = zip.CreateEntry((string)namesAndContents[i]).Open())
+                        {
+                            byte[] bytes = namesAndContents[i + 1] as byte[] ?? new UTF8Encoding(false).GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\n" + namesAndContents[i + 1]);
+                            part.Write(bytes, 0, bytes.Length);
+                        }
                 }
             }
         }

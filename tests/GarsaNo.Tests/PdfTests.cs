@@ -61,7 +61,9 @@ namespace GarsaNo.Tests
         {
             string temp = Run.Folder();
             string source = Path.Combine(temp, "report.html");
-            File.WriteAllText(source, "<html><body><p>First <b>finding</b></p><p>Second &amp; last</p></body></html>");
+            string picture = Path.Combine(temp, "pic.png");
+            File.WriteAllBytes(picture, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            File.WriteAllText(source, "<html><body><p>First <b>finding</b><img src=\"" + picture + "\" width=\"4\" height=\"2\"></p><p>Second &amp; last</p></body></html>");
             string Export(string option, string name)
             {
                 string output = Path.Combine(temp, name);
@@ -76,13 +78,16 @@ namespace GarsaNo.Tests
             }
 
             string docx = Part(Export("exportDOCX=", "r.docx"), "word/document.xml");
-            Assert.Matches("First </w:t>.*finding</w:t>.*Second &amp; last</w:t>", docx);
+            Assert.Matches("First </w:t>.*finding</w:t>.*<wp:extent cx=\"38100\" cy=\"19050\"/>.*r:embed=\"rId2\".*Second &amp; last</w:t>", docx);
+            Assert.Contains("Id=\"rId2\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/image\" Target=\"media/image1.png\"", Part(Path.Combine(temp, "r.docx"), "word/_rels/document.xml.rels"));
+            Assert.Equal(File.ReadAllText(picture), Part(Path.Combine(temp, "r.docx"), "word/media/image1.png"));
             string region = RegionInfo.CurrentRegion.EnglishName;
             bool letter = region == "United States" || region == "Canada" || region == "Mexico";
             Assert.Contains(letter ? "<w:pgSz w:w=\"12240\" w:h=\"15840\"/>" : "<w:pgSz w:w=\"11906\" w:h=\"16838\"/>", docx);
             Assert.Contains("<w:pgMar w:top=\"1134\" w:right=\"1134\" w:bottom=\"1134\" w:left=\"1134\"", docx);
             Assert.Contains("<w:view w:val=\"print\"/>", Part(Path.Combine(temp, "r.docx"), "word/settings.xml"));
-            Assert.Matches("First </text:span>.*finding</text:span>.*Second &amp; last</text:span>", Part(Export("exportOpenOffice=", "r.odt"), "content.xml"));
+            Assert.Matches("First </text:span>.*finding</text:span><draw:frame [^>]*svg:width=\"0.042in\" svg:height=\"0.021in\"><draw:image xlink:href=\"Pictures/image1.png\".*Second &amp; last</text:span>", Part(Export("exportOpenOffice=", "r.odt"), "content.xml"));
+            Assert.Equal(File.ReadAllText(picture), Part(Path.Combine(temp, "r.odt"), "Pictures/image1.png"));
             Assert.Equal("First finding\nSecond & last\n\n\f", Run.PdfText(Export("exportPDF=", "r.pdf")));
             Assert.Matches("(?s)First </span>.*finding</span>.*Second &amp; last</span>", File.ReadAllText(Export("exportHTML=", "r.html")));
             Assert.Matches("(?s)^\\{\\\\rtf1.*\\{First \\}\\{\\\\b finding\\}\\\\par\n.*\\{Second & last\\}\\\\par", File.ReadAllText(Export("exportDOC=", "r.doc")));
