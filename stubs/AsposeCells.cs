@@ -1,7 +1,8 @@
 // Stand-in for Aspose.Cells: an in-memory workbook of sheets, cells, styles and merges. Reads CSV (TxtLoadOptions),
 // XLS and XLSX through NPOI (also RC4-encrypted XLS, with LoadOptions.Password) and ODS, handing the cells to a
 // LightCellsDataHandler where one is set. Writes XLS through NPOI (values, number formats, fonts, alignment, fills,
-// merges, fitted widths), the first sheet as separated text, and ODS (sheet names and values).
+// merges, fitted widths), the first sheet as separated text, and ODS (sheet names, values, merges and the cells' bold,
+// italic, colours and alignment as automatic styles).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -59,7 +60,8 @@ namespace Aspose.Cells
         internal static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         const string NeedPassword = "Please provide password for the Workbook file.";
         static readonly XNamespace O = "urn:oasis:names:tc:opendocument:xmlns:office:1.0",
-            T = "urn:oasis:names:tc:opendocument:xmlns:table:1.0", X = "urn:oasis:names:tc:opendocument:xmlns:text:1.0";
+            T = "urn:oasis:names:tc:opendocument:xmlns:table:1.0", X = "urn:oasis:names:tc:opendocument:xmlns:text:1.0",
+            S = "urn:oasis:names:tc:opendocument:xmlns:style:1.0", F = "urn:oasis:names:tc:opendocument:xmlns:xsl-fo-compatible:1.0";
 
         public Workbook() { Worksheets.Add(); }
 
@@ -243,7 +245,6 @@ namespace Aspose.Cells
         void SaveXls(string file)
         {
             var book = new HSSFWorkbook();
-            var styles = new Dictionary<string, ICellStyle>();
             var colours = new Dictionary<int, short>();
             // Each colour goes into its own palette slot, from the last one down, while there are slots.
             Func<Color, short> colour = c =>
@@ -254,6 +255,23 @@ namespace Aspose.Cells
                 book.GetCustomPalette().SetColorAtIndex(index = (short)(0x3F - colours.Count), c.R, c.G, c.B);
                 return colours[c.ToArgb()] = index;
             };
+            Func<Style, ICellStyle> styleOf = Once(s =>
+            {
+                ICellStyle style = book.CreateCellStyle();
+                style.DataFormat = (short)s.Number;
+                style.Alignment = (HorizontalAlignment)s.HorizontalAlignment;
+                if (s.Pattern == BackgroundType.Solid)
+                {
+                    style.FillForegroundColor = colour(s.ForegroundColor);
+                    style.FillPattern = FillPattern.SolidForeground;
+                }
+                IFont font = book.CreateFont();
+                font.IsBold = s.Font.IsBold;
+                font.IsItalic = s.Font.IsItalic;
+                if (!s.Font.Color.IsEmpty) font.Color = colour(s.Font.Color);
+                style.SetFont(font);
+                return style;
+            });
             foreach (Worksheet sheet in Worksheets.List)
             {
                 ISheet target = book.CreateSheet(sheet.Name);
@@ -270,31 +288,21 @@ namespace Aspose.Cells
                         // A date without a number format gets one, so that it reads back as a date.
                         if (c.Value is DateTime && s.Number == 0) (s = s.Copy()).Number = c.DateTimeValue.TimeOfDay.Ticks == 0 ? 14 : 22;
                         if (c.Style == null && s.Number == 0) continue;
-                        ICellStyle style;
-                        if (!styles.TryGetValue(s.Key, out style))
-                        {
-                            styles.Add(s.Key, style = book.CreateCellStyle());
-                            style.DataFormat = (short)s.Number;
-                            style.Alignment = (HorizontalAlignment)s.HorizontalAlignment;
-                            if (s.Pattern == BackgroundType.Solid)
-                            {
-                                style.FillForegroundColor = colour(s.ForegroundColor);
-                                style.FillPattern = FillPattern.SolidForeground;
-                            }
-                            IFont font = book.CreateFont();
-                            font.IsBold = s.Font.IsBold;
-                            font.IsItalic = s.Font.IsItalic;
-                            if (!s.Font.Color.IsEmpty) font.Color = colour(s.Font.Color);
-                            style.SetFont(font);
-                        }
-                        cell.CellStyle = style;
+                        cell.CellStyle = styleOf(s);
                     }
                 }
-                foreach (int[] m in sheet.Cells.Merges.Where(m => m[2] > 0 && m[3] > 0 && m[2] + m[3] > 2))
+                foreach (int[] m in sheet.Cells.Spans)
                     target.AddMergedRegion(new CellRangeAddress(m[0], m[0] + m[2] - 1, m[1], m[1] + m[3] - 1));
                 foreach (var width in sheet.Widths) target.SetColumnWidth(width.Key, width.Value);
             }
             using (var stream = File.Create(file)) book.Write(stream);
+        }
+
+        /// <summary>What make gives for each distinct style (by its key), made once.</summary>
+        static Func<Style, TResult> Once<TResult>(Func<Style, TResult> make)
+        {
+            var made = new Dictionary<string, TResult>();
+            return s => { TResult result; if (!made.TryGetValue(s.Key, out result)) made.Add(s.Key, result = make(s)); return result; };
         }
 
         /// <summary>The first worksheet, every row as wide as the widest.</summary>
@@ -309,21 +317,47 @@ namespace Aspose.Cells
             File.WriteAllText(file, text.ToString(), new UTF8Encoding(false));
         }
 
+        /// <summary>A merge's first cell spans it and covers the cells after it; a style with bold, italic, colours or
+        /// alignment becomes an automatic cell style.</summary>
         void SaveOds(string file)
         {
             var body = new XElement(O + "spreadsheet");
+            var styles = new XElement(O + "automatic-styles");
+            Func<Color, string> hex = c => "#" + (c.ToArgb() & 0xFFFFFF).ToString("x6");
+            Func<Style, XAttribute> styleOf = Once(s =>
+            {
+                string name = "ce" + (styles.Elements().Count() + 1);
+                var style = new XElement(S + "style", new XAttribute(S + "name", name), new XAttribute(S + "family", "table-cell"),
+                    new XElement(S + "table-cell-properties", s.Pattern == BackgroundType.Solid ? new XAttribute(F + "background-color", hex(s.ForegroundColor)) : null),
+                    new XElement(S + "paragraph-properties", s.HorizontalAlignment == TextAlignmentType.General ? null
+                        : new XAttribute(F + "text-align", new[] { "", "start", "center", "end" }[(int)s.HorizontalAlignment])),
+                    new XElement(S + "text-properties", s.Font.IsBold ? new XAttribute(F + "font-weight", "bold") : null,
+                        s.Font.IsItalic ? new XAttribute(F + "font-style", "italic") : null, s.Font.Color.IsEmpty ? null : new XAttribute(F + "color", hex(s.Font.Color))));
+                if (!style.Elements().Any(e => e.HasAttributes)) return null;
+                styles.Add(style);
+                return new XAttribute(T + "style-name", name);
+            });
             foreach (Worksheet sheet in Worksheets.List)
             {
                 Cells cells = sheet.Cells;
+                List<int[]> spans = cells.Spans.ToList();
+                int height = spans.Select(m => m[0] + m[2]).Concat(new[] { 1, cells.Height }).Max(), width = spans.Select(m => m[1] + m[3]).Concat(new[] { 1, cells.Width }).Max();
                 var table = new XElement(T + "table", new XAttribute(T + "name", sheet.Name),
-                    new XElement(T + "table-column", new XAttribute(T + "number-columns-repeated", Math.Max(1, cells.Width))));
-                for (int r = 0; r < Math.Max(1, cells.Height); r++)
-                    table.Add(new XElement(T + "table-row", Enumerable.Range(0, Math.Max(1, cells.Width)).Select(c => cells.Find(r, c)).Select(c =>
-                        new XElement(T + "table-cell", c?.Value == null ? null : new object[] {
+                    new XElement(T + "table-column", new XAttribute(T + "number-columns-repeated", width)));
+                for (int r = 0; r < height; r++)
+                    table.Add(new XElement(T + "table-row", Enumerable.Range(0, width).Select(column =>
+                    {
+                        Cell c = cells.Find(r, column);
+                        int[] m = spans.FirstOrDefault(s => r >= s[0] && r < s[0] + s[2] && column >= s[1] && column < s[1] + s[3]);
+                        bool first = m != null && m[0] == r && m[1] == column;
+                        return new XElement(m == null || first ? T + "table-cell" : T + "covered-table-cell", c?.Style == null ? null : styleOf(c.Style),
+                            first ? new[] { new XAttribute(T + "number-columns-spanned", m[3]), new XAttribute(T + "number-rows-spanned", m[2]) } : null,
+                            c?.Value == null ? null : new object[] {
                             new XAttribute(O + "value-type", c.Value is double ? "float" : c.Value is DateTime ? "date" : "string"),
                             c.Value is double ? new XAttribute(O + "value", ((double)c.Value).ToString("R", Inv)) : null,
                             c.Value is DateTime ? new XAttribute(O + "date-value", c.DateTimeValue.ToString("s", Inv)) : null,
-                            c.StringValue.Split('\n').Select(line => new XElement(X + "p", line)) }))));
+                            c.StringValue.Split('\n').Select(line => new XElement(X + "p", line)) });
+                    })));
                 body.Add(table);
             }
             const string type = "application/vnd.oasis.opendocument.spreadsheet";
@@ -332,7 +366,8 @@ namespace Aspose.Cells
                     + " <manifest:file-entry manifest:full-path=\"/\" manifest:version=\"1.2\" manifest:media-type=\"" + type + "\"/>\n"
                     + " <manifest:file-entry manifest:full-path=\"content.xml\" manifest:media-type=\"text/xml\"/>\n</manifest:manifest>\n",
                 "content.xml", new XElement(O + "document-content", new XAttribute(XNamespace.Xmlns + "office", O), new XAttribute(XNamespace.Xmlns + "table", T),
-                    new XAttribute(XNamespace.Xmlns + "text", X), new XAttribute(O + "version", "1.2"), new XElement(O + "body", body)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+                    new XAttribute(XNamespace.Xmlns + "text", X), new XAttribute(XNamespace.Xmlns + "style", S), new XAttribute(XNamespace.Xmlns + "fo", F),
+                    new XAttribute(O + "version", "1.2"), styles, new XElement(O + "body", body)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
         }
     }
 
@@ -370,6 +405,8 @@ namespace Aspose.Cells
         internal SortedList<int, SortedList<int, Cell>> Rows = new SortedList<int, SortedList<int, Cell>>();
         // Each merge is { firstRow, firstColumn, totalRows, totalColumns }.
         internal readonly List<int[]> Merges = new List<int[]>();
+        // The merges over more than one cell.
+        internal IEnumerable<int[]> Spans { get { return Merges.Where(m => m[2] > 0 && m[3] > 0 && m[2] + m[3] > 2); } }
         internal int Height { get { return Rows.Count == 0 ? 0 : Rows.Keys.Last() + 1; } }
         internal int Width { get { return Rows.Values.Select(r => r.Keys.Last() + 1).DefaultIfEmpty().Max(); } }
 

@@ -72,6 +72,23 @@ namespace GarsaNo.Tests
         }
 
         [Fact]
+        public void OpenOfficeKeepsMergesAndStyle()
+        {
+            string output = Path.Combine(Run.Folder(), "out.ods");
+            Export(Report, "writeOpenOffice", output);
+            XNamespace table = "urn:oasis:names:tc:opendocument:xmlns:table:1.0", style = "urn:oasis:names:tc:opendocument:xmlns:style:1.0";
+            XDocument content;
+            using (var zip = new ZipArchive(File.OpenRead(output))) content = XDocument.Load(zip.GetEntry("content.xml").Open());
+            XElement[] rows = content.Descendants(table + "table-row").ToArray();
+            Assert.Equal("table-cell 2x1, covered-table-cell x, table-cell 1x2, table-cell x, table-cell x, covered-table-cell x",
+                string.Join(", ", rows[2].Elements().Concat(rows[3].Elements()).Select(c => c.Name.LocalName + " "
+                    + (string)c.Attribute(table + "number-columns-spanned") + "x" + (string)c.Attribute(table + "number-rows-spanned"))));
+            string name = (string)rows[0].Elements().First().Attribute(table + "style-name");
+            Assert.Equal("table-cell #ffff00 center bold #c00000", string.Join(" ", content.Descendants(style + "style")
+                .Single(s => (string)s.Attribute(style + "name") == name).DescendantsAndSelf().SelectMany(e => e.Attributes()).Skip(1).Select(a => a.Value)));
+        }
+
+        [Fact]
         public void TextUsesTheDelimiterAndGoesOnPastAWrongInteger()
         {
             string output = Path.Combine(Run.Folder(), "out.csv");
