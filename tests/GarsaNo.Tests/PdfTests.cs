@@ -48,6 +48,16 @@ namespace GarsaNo.Tests
         }
 
         [Fact]
+        public void PptSlidesBecomeOnePageEach()
+        {
+            string temp = Run.Folder();
+            string printed = Run.Main(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data", "slides.ppt"), temp);
+
+            Assert.Equal("Agenda\nPoint one\n\n\fThanks\n\n\f", Run.PdfText(Pdf(temp)));
+            Assert.Contains(": return: 1", printed);
+        }
+
+        [Fact]
         public void BinaryPptIsAnUnknownFormat()
         {
             string temp = Run.Folder();
