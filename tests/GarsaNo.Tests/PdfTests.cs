@@ -58,10 +58,10 @@ namespace GarsaNo.Tests
         }
 
         [Fact]
-        public void BinaryPptIsAnUnknownFormat()
+        public void PptThatIsNoPresentationIsAnUnknownFormat()
         {
             string temp = Run.Folder();
-            string source = Path.Combine(temp, "old.ppt");
+            string source = Path.Combine(temp, "notes.ppt");
             File.WriteAllText(source, "no presentation");
             Assert.Contains("exception: " + (int)Exceptions.UNKNOWNFORMAT, Run.Main(source, temp));
         }
