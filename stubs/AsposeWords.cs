@@ -1,5 +1,5 @@
 // Stand-in for Aspose.Words, with the members that GarsaNo calls. A document is one section of
-// paragraphs holding runs and images. WordsReader reads RTF, DOCX, ODT, HTML and plain text;
+// paragraphs holding runs and images. WordsReader reads RTF, DOCX, ODT, HTML, plain text and a .doc's text;
 // WordsWriter writes HTML, DOCX, ODT, PDF and, for SaveFormat.Doc, RTF: the stand-in cannot write
 // Word 97's binary format, and Word opens RTF under a .doc name.
 using System;

@@ -1,6 +1,7 @@
-// Part of the Aspose.Words stand-in: reads RTF (through RtfPipe), DOCX, ODT, HTML (through
-// HtmlAgilityPack) and plain text into paragraphs, runs and images, and writes them as HTML, DOCX,
-// ODT, PDF and RTF. What a format cannot carry is left out with a warning.
+// Part of the Aspose.Words stand-in: reads RTF (through RtfPipe; PNG and JPEG pictures), DOCX, ODT,
+// HTML (through HtmlAgilityPack), plain text and (WordDoc.cs) a Word 97-2003 .doc's text into paragraphs,
+// runs and images, and writes them as HTML, DOCX, ODT, PDF and RTF. What a format cannot carry is left
+// out with a warning.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,14 +28,21 @@ namespace Aspose.Words
         static readonly XNamespace Draw = "urn:oasis:names:tc:opendocument:xmlns:drawing:1.0";
         static readonly XNamespace Svg = "urn:oasis:names:tc:opendocument:xmlns:svg-compatible:1.0";
         static readonly XNamespace XLink = "http://www.w3.org/1999/xlink";
-        static readonly string[] blocks = { "p", "div", "h1", "h2", "h3", "h4", "h5", "h6", "li", "pre", "blockquote", "tr", "dt", "dd", "table", "ul", "ol", "address", "section", "article", "header", "footer" };
+        static readonly string[] blocks = { "p", "div", "h1", "h2", "h3", "h4", "h5", "h6", "li", "pre", "blockquote", "tr", "td", "th", "dt", "dd", "table", "ul", "ol", "address", "section", "article", "header", "footer" };
         static readonly string[] dropped = { "script", "object", "embed", "iframe", "video", "audio", "applet", "canvas", "svg", "form" };
 
         internal static void Read(Document document, byte[] data, LoadFormat loadFormat, string folder)
         {
             string start = Decode(data.Take(512).ToArray()).TrimStart();
             if (start.StartsWith("{\\rtf"))
-                ReadHtml(document, RtfPipe.Rtf.ToHtml(Encoding.Default.GetString(data), new RtfPipe.RtfHtmlSettings()), folder);
+            {
+                // RtfPipe throws on the zero dates of an info group (LibreOffice writes them), which the stand-in does
+                // not read; a \nonshppict group is the fallback of the \shppict picture beside it.
+                string rtf = Regex.Replace(Encoding.Default.GetString(data), @"\{\\(info|nonshppict)(?>[^{}\\]+|\\.|\{(?<d>)|\}(?<-d>))*(?(d)(?!))\}", "", RegexOptions.Singleline);
+                ReadHtml(document, RtfPipe.Rtf.ToHtml(rtf, new RtfPipe.RtfHtmlSettings { ImageUriGetter = picture => RtfPicture(document, picture) }), folder);
+            }
+            else if (data.Length > 8 && BitConverter.ToUInt32(data, 0) == 0xE011CFD0)
+                WordDoc.Read(document, data);
             else if (start.StartsWith("PK"))
             {
                 using (ZipArchive zip = new ZipArchive(new MemoryStream(data)))
@@ -53,10 +61,20 @@ namespace Aspose.Words
             {
                 string text = Decode(data);
                 if (data.Contains((byte)0) || text.Contains('\uFFFD'))
-                    throw new UnsupportedFileFormatException("Unknown file format: the stand-in reads RTF, DOCX, ODT, HTML and plain text.");
+                    throw new UnsupportedFileFormatException("Unknown file format: the stand-in reads RTF, DOCX, ODT, HTML, Word 97-2003 .doc and plain text.");
                 foreach (string line in Regex.Split(text, "\r\n|\r|\n"))
                     AddText(document.Paragraphs.AddNew(), line, false, false);
             }
+        }
+
+        /// <summary>PNG and JPEG pictures go on as data: URIs, which ReadHtmlImage reads; others are left out.</summary>
+        static string RtfPicture(Document document, RtfPipe.Picture picture)
+        {
+            string type = picture.MimeType();
+            if (type == "image/png" || type == "image/jpeg")
+                return "data:" + type + ";base64," + Convert.ToBase64String(picture.Bytes);
+            document.Warn("Left out a picture of type " + type + ": the stand-in passes on PNG and JPEG pictures only.");
+            return null;
         }
 
         static string Decode(byte[] data)

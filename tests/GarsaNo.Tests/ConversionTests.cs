@@ -69,6 +69,41 @@ namespace GarsaNo.Tests
         }
 
         [Fact]
+        public void RtfWithZeroDatesAPictureAndItsFallbackAndATableRow()
+        {
+            string temp = Run.Folder();
+            string source = Path.Combine(temp, "saved.rtf");
+            string png = "89504E470D0A1A0A0000000D4948445200000001000000010802000000907753DE0000000C49444154789C63606060000000040001F61738550000000049454E44AE426082";
+            File.WriteAllText(source, "{\\rtf1\\ansi{\\info{\\creatim\\yr0\\mo0\\dy0\\hr0\\min0}}\\pard Text {\\*\\shppict{\\pict\\pngblip " + png + "}}{\\nonshppict{\\pict\\wmetafile8 0100}}\\par"
+                + "\\trowd\\cellx1000\\cellx2000\\intbl Code\\cell Count\\cell\\row\\pard\\par}");
+
+            string printed = Run.Main(source, temp);
+
+            string page = Page(temp);
+            AssertNumbered(page);
+            string image = Regex.Matches(page, "<img src=\"([^\"]+)\"").Cast<Match>().Single().Groups[1].Value;
+            Assert.Contains(">Text </span><img", page);
+            Assert.Equal(png, BitConverter.ToString(File.ReadAllBytes(Path.Combine(Run.WorkFolder(temp), image))).Replace("-", ""));
+            Assert.Contains("image callback " + Path.GetFileNameWithoutExtension(image), printed);
+            Assert.Matches(">Code</span></p>\n<p id=\"\\d+\"><span id=\"\\d+\">Count</span></p>", page);
+            Assert.DoesNotContain("warning", printed);
+        }
+
+        [Fact]
+        public void WordDocGivesItsParagraphsAndCellsWithoutFieldInstructions()
+        {
+            string temp = Run.Folder();
+
+            string printed = Run.Main(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "paragraphs-and-table.doc"), temp);
+
+            string page = Page(temp);
+            AssertNumbered(page);
+            Assert.Contains("<p id=\"1\"><span id=\"2\">One.</span></p>\n<p id=\"3\"><span id=\"4\">Two linked.</span></p>\n"
+                + "<p id=\"5\"><span id=\"6\">A1</span></p>\n<p id=\"7\"><span id=\"8\">B1</span></p>", page);
+            Assert.Contains(": warning: Read only the text of a Word 97-2003 .doc", printed);
+        }
+
+        [Fact]
         public void TextSourceGivesOneParagraphALine()
         {
             string temp = Run.Folder();
