@@ -69,12 +69,12 @@ namespace GarsaNo.Tests
         }
 
         [Fact]
-        public void RtfWithZeroDatesAPictureAndItsFallbackAndATableRow()
+        public void RtfWithZeroDatesPicturesAndATableRow()
         {
             string temp = Run.Folder();
             string source = Path.Combine(temp, "saved.rtf");
             string png = "89504E470D0A1A0A0000000D4948445200000001000000010802000000907753DE0000000C49444154789C63606060000000040001F61738550000000049454E44AE426082";
-            File.WriteAllText(source, "{\\rtf1\\ansi{\\info{\\creatim\\yr0\\mo0\\dy0\\hr0\\min0}}\\pard Text {\\*\\shppict{\\pict\\pngblip " + png + "}}{\\nonshppict{\\pict\\wmetafile8 0100}}\\par"
+            File.WriteAllText(source, "{\\rtf1\\ansi{\\info{\\creatim\\yr0\\mo0\\dy0\\hr0\\min0}}\\pard Text {\\*\\shppict{\\pict\\pngblip " + png + "}}{\\nonshppict{\\pict\\wmetafile8 0100}}{\\pict\\wmetafile8 0100}\\par"
                 + "\\trowd\\cellx1000\\cellx2000\\intbl Code\\cell Count\\cell\\row\\pard\\par}");
 
             string printed = Run.Main(source, temp);
@@ -86,7 +86,7 @@ namespace GarsaNo.Tests
             Assert.Equal(png, BitConverter.ToString(File.ReadAllBytes(Path.Combine(Run.WorkFolder(temp), image))).Replace("-", ""));
             Assert.Contains("image callback " + Path.GetFileNameWithoutExtension(image), printed);
             Assert.Matches(">Code</span></p>\n<p id=\"\\d+\"><span id=\"\\d+\">Count</span></p>", page);
-            Assert.DoesNotContain("warning", printed);
+            Assert.Single(Regex.Matches(printed, "warning: Left out a picture of type windows/metafile"));
         }
 
         [Fact]
