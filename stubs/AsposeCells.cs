@@ -1,5 +1,6 @@
 // Stand-in for Aspose.Cells: an in-memory workbook of sheets, cells, styles and merges. Reads CSV (TxtLoadOptions),
-// XLS and XLSX through NPOI (also RC4-encrypted XLS, with LoadOptions.Password) and ODS, handing the cells to a
+// XLS and XLSX through NPOI (also RC4-encrypted XLS, with LoadOptions.Password) and ODS (with the password also an
+// encrypted XLSX or ODS, through Decryption.cs), handing the cells to a
 // LightCellsDataHandler where one is set. Writes XLS through NPOI (values, number formats, fonts, alignment, fills,
 // merges, fitted widths), the first sheet as separated text, and ODS (sheet names and values).
 using System;
@@ -68,8 +69,8 @@ namespace Aspose.Cells
             try
             {
                 if (options is TxtLoadOptions) ReadCsv(file, (TxtLoadOptions)options);
-                else if (Path.GetExtension(file).Equals(".ods", StringComparison.OrdinalIgnoreCase)) ReadOds(file);
-                else ReadNpoi(file, options?.Password);
+                else if (Path.GetExtension(file).Equals(".ods", StringComparison.OrdinalIgnoreCase)) ReadOds(Open(file, options?.Password));
+                else ReadNpoi(Open(file, options?.Password), options?.Password);
             }
             catch (Exception e) when (!(e is CellsException)) { throw new CellsException(e.Message); }
             LightCellsDataHandler h = options?.LightCellsDataHandler;
@@ -143,10 +144,10 @@ namespace Aspose.Cells
         }
 
         /// <summary>Cells by office:value-type; repeated rows and cells are repeated where they hold something.</summary>
-        void ReadOds(string file)
+        void ReadOds(byte[] data)
         {
             XDocument content;
-            using (var zip = new ZipArchive(File.OpenRead(file))) content = Words.WordsReader.Part(zip, "content.xml");
+            using (var zip = new ZipArchive(new MemoryStream(data))) content = Words.WordsReader.Part(zip, "content.xml");
             foreach (XElement table in content.Descendants(T + "table"))
             {
                 Cells cells = AddSheet((string)table.Attribute(T + "name"));
@@ -180,10 +181,17 @@ namespace Aspose.Cells
                 : e.Name == X + "tab" ? "\t" : e.Name == X + "line-break" ? "\n" : e.Name == O + "annotation" ? "" : Text(e)));
         }
 
-        void ReadNpoi(string file, string password)
+        /// <summary>The file's bytes, decrypted where it is an encrypted XLSX or ODS.</summary>
+        static byte[] Open(string file, string password)
+        {
+            try { return Decryption.Open(File.ReadAllBytes(file), password); }
+            catch (Words.IncorrectPasswordException) { throw new CellsException(password == null ? NeedPassword : "Invalid password."); }
+        }
+
+        void ReadNpoi(byte[] data, string password)
         {
             IWorkbook book;
-            try { book = OpenNpoi(File.ReadAllBytes(file), password); }
+            try { book = OpenNpoi(data, password); }
             catch (NPOI.EncryptedDocumentException) { throw new CellsException(password == null ? NeedPassword : "Invalid password."); }
             for (int s = 0; s < book.NumberOfSheets; s++)
             {

@@ -1,5 +1,6 @@
 // Stand-in for Aspose.Words, with the members that GarsaNo calls. A document is one section of
-// paragraphs holding runs and images. WordsReader reads RTF, DOCX, ODT, HTML and plain text;
+// paragraphs holding runs and images. WordsReader reads RTF, DOCX, ODT, HTML and plain text (an encrypted
+// DOCX or ODT with LoadOptions.Password, decrypted by Decryption.cs);
 // WordsWriter writes HTML, DOCX, ODT, PDF and, for SaveFormat.Doc, RTF: the stand-in cannot write
 // Word 97's binary format, and Word opens RTF under a .doc name.
 using System;
@@ -30,11 +31,17 @@ namespace Aspose.Words
         public UnsupportedFileFormatException(string message) : base(message) { }
     }
 
+    /// <summary>An encrypted document without its password or with a wrong one.</summary>
+    public class IncorrectPasswordException : Exception
+    {
+        public IncorrectPasswordException(string message) : base(message) { }
+    }
+
     public class LoadOptions
     {
         public IWarningCallback WarningCallback { get; set; }
         public LoadFormat LoadFormat { get; set; }
-        /// <summary>Kept for the caller; the stand-in reads no encrypted documents, which are an unknown format to it.</summary>
+        /// <summary>Opens an encrypted DOCX or ODT.</summary>
         public string Password { get; set; }
     }
 
@@ -142,7 +149,7 @@ namespace Aspose.Words
         Document(byte[] data, LoadOptions loadOptions, string folder)
         {
             warningCallback = loadOptions.WarningCallback;
-            WordsReader.Read(this, data, loadOptions.LoadFormat, folder);
+            WordsReader.Read(this, Decryption.Open(data, loadOptions.Password), loadOptions.LoadFormat, folder);
         }
 
         static byte[] ReadAll(Stream stream)

@@ -116,6 +116,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
                     callback.exception(Exceptions.UNKNOWNFORMAT);
                 else if (e is OutOfMemoryException)
                     callback.exception(Exceptions.OUTOFMEMORY);
+                else if (e is IncorrectPasswordException)
+                    callback.exception(Exceptions.PROTECTED);
                 else
                     callback.exception(Exceptions.ERROR, e.Message);
             }

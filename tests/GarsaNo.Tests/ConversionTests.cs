@@ -20,7 +20,7 @@ namespace GarsaNo.Tests
             Assert.Equal(Regex.Matches(body, "<[a-z]").Count, ids.Count);
         }
 
-        static string Page(string temp)
+        internal static string Page(string temp)
         {
             string page = Directory.GetFiles(Run.WorkFolder(temp), "*.html").Single();
             string hash = BitConverter.ToString(MD5.Create().ComputeHash(File.ReadAllBytes(page))).Replace("-", "").ToLowerInvariant();

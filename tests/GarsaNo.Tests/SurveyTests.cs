@@ -18,7 +18,7 @@ namespace GarsaNo.Tests
     public class SurveyTests
     {
         /// <summary>Imports the source; returns what was printed, the work folder and each document's primDoc.</summary>
-        static string Import(string source, out string work, out XElement[] documents, params string[] options)
+        internal static string Import(string source, out string work, out XElement[] documents, params string[] options)
         {
             string temp = Run.Folder(), printed = Run.Main(new[] { source, temp }.Concat(options).ToArray());
             work = Run.WorkFolder(temp);
@@ -26,7 +26,7 @@ namespace GarsaNo.Tests
             return printed;
         }
 
-        static string[] Names(XElement document, string list) { return document.Element(list).Elements().Select(e => (string)e.Attribute("name")).ToArray(); }
+        internal static string[] Names(XElement document, string list) { return document.Element(list).Elements().Select(e => (string)e.Attribute("name")).ToArray(); }
 
         static string[] Attributes(XElement element, params string[] names) { return names.Select(a => (string)element.Attribute(a)).ToArray(); }
 
