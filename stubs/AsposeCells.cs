@@ -192,9 +192,7 @@ namespace Aspose.Cells
 
         void ReadNpoi(byte[] data, string password)
         {
-            IWorkbook book;
-            try { book = OpenNpoi(data, password); }
-            catch (NPOI.EncryptedDocumentException) { throw new CellsException(password == null ? NeedPassword : "Invalid password."); }
+            IWorkbook book = OpenNpoi(data, password);
             for (int s = 0; s < book.NumberOfSheets; s++)
             {
                 Cells cells = AddSheet(book.GetSheetName(s));

@@ -340,7 +340,7 @@ namespace Aspose.Words
                             + string.Concat(pictures.Select((p, i) => "<manifest:file-entry manifest:full-path=\"Pictures/" + part(i) + "\" manifest:media-type=\"" + mediaType(i) + "\"/>")) + "</manifest:manifest>",
                         "styles.xml", string.Format(CultureInfo.InvariantCulture, "<office:document-styles " + OfficeNamespaces + "><office:automatic-styles><style:page-layout style:name=\"pm1\"><style:page-layout-properties fo:page-width=\"{0}pt\" fo:page-height=\"{1}pt\" fo:margin-top=\"{2}pt\" fo:margin-right=\"{3}pt\" fo:margin-bottom=\"{4}pt\" fo:margin-left=\"{5}pt\"/></style:page-layout></office:automatic-styles>"
                             + "<office:master-styles><style:master-page style:name=\"Standard\" style:page-layout-name=\"pm1\"/></office:master-styles></office:document-styles>", page.PageWidth, page.PageHeight, page.TopMargin, page.RightMargin, page.BottomMargin, page.LeftMargin),
-                        "content.xml", OdtBody(document, pictures) }
+                        "content.xml", OdtBody(document, pictures, part) }
                         .Concat(pictures.SelectMany((p, i) => new object[] { "Pictures/" + part(i), p.ImageBytes })).ToArray());
                     break;
                 default:
@@ -421,10 +421,11 @@ namespace Aspose.Words
                     Run run = item as Run;
                     int picture = pictures.IndexOf(item as Shape) + 1;
                     // an inline picture, its size in EMU (9525 a pixel)
+                    System.Drawing.Size size = picture > 0 ? Size(pictures[picture - 1]) : default(System.Drawing.Size);
                     if (picture > 0)
                         body.AppendFormat("<w:r><w:drawing><wp:inline><wp:extent cx=\"{0}\" cy=\"{1}\"/><wp:docPr id=\"{2}\" name=\"Picture {2}\"/><a:graphic><a:graphicData uri=\"http://schemas.openxmlformats.org/drawingml/2006/picture\"><pic:pic><pic:nvPicPr><pic:cNvPr id=\"{2}\" name=\"Picture {2}\"/><pic:cNvPicPr/></pic:nvPicPr>"
                             + "<pic:blipFill><a:blip r:embed=\"rId{3}\"/><a:stretch><a:fillRect/></a:stretch></pic:blipFill><pic:spPr><a:xfrm><a:off x=\"0\" y=\"0\"/><a:ext cx=\"{0}\" cy=\"{1}\"/></a:xfrm><a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom></pic:spPr></pic:pic></a:graphicData></a:graphic></wp:inline></w:drawing></w:r>",
-                            Size(pictures[picture - 1]).Width * 9525L, Size(pictures[picture - 1]).Height * 9525L, picture, picture + 1);
+                            size.Width * 9525L, size.Height * 9525L, picture, picture + 1);
                     else if (run != null)
                         body.Append("<w:r>").Append(run.Bold || run.Italic ? "<w:rPr>" + (run.Bold ? "<w:b/>" : "") + (run.Italic ? "<w:i/>" : "") + "</w:rPr>" : "")
                         .Append("<w:t xml:space=\"preserve\">").Append(SecurityElement.Escape(run.Text).Replace("\t", "</w:t><w:tab/><w:t xml:space=\"preserve\">").Replace("\v", "</w:t><w:br/><w:t xml:space=\"preserve\">")).Append("</w:t></w:r>");
@@ -436,7 +437,7 @@ namespace Aspose.Words
                 page.PageWidth * 20, page.PageHeight * 20, page.TopMargin * 20, page.RightMargin * 20, page.BottomMargin * 20, page.LeftMargin * 20).ToString();
         }
 
-        static string OdtBody(Document document, List<Shape> pictures)
+        static string OdtBody(Document document, List<Shape> pictures, Func<int, string> part)
         {
             StringBuilder body = new StringBuilder("<office:document-content " + OfficeNamespaces + " xmlns:draw=\"urn:oasis:names:tc:opendocument:xmlns:drawing:1.0\" xmlns:svg=\"urn:oasis:names:tc:opendocument:xmlns:svg-compatible:1.0\" xmlns:xlink=\"http://www.w3.org/1999/xlink\"><office:automatic-styles>"
                 + "<style:style style:name=\"T1\" style:family=\"text\"><style:text-properties fo:font-weight=\"bold\"/></style:style>"
@@ -451,9 +452,10 @@ namespace Aspose.Words
                     Run run = item as Run;
                     int picture = pictures.IndexOf(item as Shape) + 1;
                     // sizes in inches at 96 pixels an inch
+                    System.Drawing.Size size = picture > 0 ? Size(pictures[picture - 1]) : default(System.Drawing.Size);
                     if (picture > 0)
-                        body.AppendFormat(CultureInfo.InvariantCulture, "<draw:frame draw:name=\"Picture {0}\" text:anchor-type=\"as-char\" svg:width=\"{1:0.###}in\" svg:height=\"{2:0.###}in\"><draw:image xlink:href=\"Pictures/image{0}{3}\" xlink:type=\"simple\" xlink:show=\"embed\" xlink:actuate=\"onLoad\"/></draw:frame>",
-                            picture, Size(pictures[picture - 1]).Width / 96.0, Size(pictures[picture - 1]).Height / 96.0, pictures[picture - 1].Extension);
+                        body.AppendFormat(CultureInfo.InvariantCulture, "<draw:frame draw:name=\"Picture {0}\" text:anchor-type=\"as-char\" svg:width=\"{1:0.###}in\" svg:height=\"{2:0.###}in\"><draw:image xlink:href=\"Pictures/{3}\" xlink:type=\"simple\" xlink:show=\"embed\" xlink:actuate=\"onLoad\"/></draw:frame>",
+                            picture, size.Width / 96.0, size.Height / 96.0, part(picture - 1));
                     else if (run != null)
                         body.Append("<text:span").Append(run.Bold || run.Italic ? " text:style-name=\"T" + ((run.Bold ? 1 : 0) + (run.Italic ? 2 : 0)) + "\"" : "").Append('>')
                         .Append(SecurityElement.Escape(run.Text).Replace("\t", "<text:tab/>").Replace("\v", "<text:line-break/>")).Append("</text:span>");
