@@ -87,6 +87,7 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
             if (extension == ".ODS")
             {
                 LoadOptions loadOptions = new LoadOptions();
+                loadOptions.Password = password;
                 Guid g = Guid.NewGuid();
                 string tempFilename = g.ToString().ToUpper() + ".xls";
                 String tempPath = Path.Combine(outDir, tempFilename);

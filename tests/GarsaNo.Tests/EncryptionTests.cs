@@ -26,11 +26,11 @@ namespace GarsaNo.Tests
             return aes.CreateEncryptor(key, iv).TransformFinalBlock(data, 0, data.Length);
         }
 
-        /// <summary>An ODT whose content.xml is deflated, then AES-256-CBC, the key by PBKDF2 over the password's SHA-256.</summary>
-        static string Odt(string path, string text, string password)
+        /// <summary>An ODF package whose content.xml is deflated, then AES-256-CBC, the key by PBKDF2 over the password's SHA-256.</summary>
+        static string Odf(string path, string xml, string password)
         {
             var deflated = new MemoryStream();
-            byte[] content = Encoding.UTF8.GetBytes("<d><text:p xmlns:text='urn:oasis:names:tc:opendocument:xmlns:text:1.0'>" + text + "</text:p></d>"), salt = Random(16), iv = Random(16);
+            byte[] content = Encoding.UTF8.GetBytes("<d xmlns:text='urn:oasis:names:tc:opendocument:xmlns:text:1.0' xmlns:table='urn:oasis:names:tc:opendocument:xmlns:table:1.0'>" + xml + "</d>"), salt = Random(16), iv = Random(16);
             using (var deflate = new DeflateStream(deflated, CompressionMode.Compress)) deflate.Write(content, 0, content.Length);
             byte[] compressed = deflated.ToArray(), key = new Rfc2898DeriveBytes(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(password)), salt, 1000).GetBytes(32);
             using (var zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
@@ -71,7 +71,7 @@ namespace GarsaNo.Tests
         [Fact]
         public void EncryptedOdtOpensWithItsPasswordOnly()
         {
-            string temp = Run.Folder(), source = Odt(Path.Combine(Run.Folder(), "minutes.odt"), "Secret minutes", "secret");
+            string temp = Run.Folder(), source = Odf(Path.Combine(Run.Folder(), "minutes.odt"), "<text:p>Secret minutes</text:p>", "secret");
             Run.Main(source, temp, "password='secret'");
             Assert.Contains(">Secret minutes</span></p>", ConversionTests.Page(temp));
 
@@ -102,6 +102,17 @@ namespace GarsaNo.Tests
             SurveyTests.Import(source, out work, out documents, "survey", "password='secret'");
             Assert.Equal("Eve", (string)documents.Single().Attribute("name"));
             Assert.Equal(new[] { "hidden words" }, SurveyTests.Names(documents[0], "quotations"));
+        }
+
+        [Fact]
+        public void EncryptedOdsSurveyOpensWithItsPassword()
+        {
+            string rows = string.Concat(new[] { "!name|answer", "Eve|hidden words", "Bob|sealed words" }.Select(row => "<table:table-row>"
+                + string.Concat(row.Split('|').Select(cell => "<table:table-cell><text:p>" + cell + "</text:p></table:table-cell>")) + "</table:table-row>")), work;
+            XElement[] documents;
+            SurveyTests.Import(Odf(Path.Combine(Run.Folder(), "survey.ods"), "<table:table table:name='answers'>" + rows + "</table:table>", "secret"), out work, out documents, "survey", "password='secret'");
+            Assert.Equal(new[] { "Bob", "Eve" }, documents.Select(d => (string)d.Attribute("name")).OrderBy(n => n));
+            Assert.Equal(new[] { "sealed words" }, SurveyTests.Names(documents.Single(d => (string)d.Attribute("name") == "Bob"), "quotations"));
         }
     }
 }
