@@ -90,10 +90,13 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
                     if (hashIndex > -1)
                     {
                         sbText.Append(text.Substring(0, hashIndex));
-                        // The time code is what stands between the two '#', whatever follows the
-                        // closing one: for "ab#05#x", hashIndex 2 gives time code "05" and text "ab".
-                        sbTimeCode.Append(text.Substring(hashIndex+1, text.IndexOf('#', hashIndex+1) - hashIndex - 1));
+                        // The time code is what stands between the two '#': for "ab#05#x", hashIndex
+                        // 2 gives time code "05" and text "ab", and "x" follows as untimed text.
+                        int closingIndex = text.IndexOf('#', hashIndex+1);
+                        sbTimeCode.Append(text.Substring(hashIndex+1, closingIndex - hashIndex - 1));
                         trans.addTimeCode(sbTimeCode.ToString(), sbText.ToString());
+                        if (closingIndex < text.Length - 1)
+                            trans.addText(text.Substring(closingIndex + 1));
                     }
                     else
                     {

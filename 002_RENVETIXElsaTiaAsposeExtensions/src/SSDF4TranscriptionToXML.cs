@@ -115,7 +115,7 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 
             xmlBuilder.Append("</ADoc>");
             System.IO.File.WriteAllText(filename + ".xml", xmlBuilder.ToString());
-            htmlBuilder.Append("</p></body></html>");
+            htmlBuilder.Append("</body></html>");
             System.IO.File.WriteAllText(filename + ".html", htmlBuilder.ToString());
 
 
