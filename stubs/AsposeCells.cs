@@ -487,6 +487,7 @@ namespace Aspose.Cells
         public void PutValue(string value) { Set(value != null && value.StartsWith("'") ? value.Substring(1) : value); }
         public void PutValue(DateTime value) { Set(value); }
         public void PutValue(int value) { Set((double)value); }
+        public void PutValue(double value) { Set(value); }
         // Through the shortest text that gives the float back, so 0.1f is stored as 0.1.
         public void PutValue(float value) { Set(double.Parse(value.ToString("R", Workbook.Inv), Workbook.Inv)); }
         public void SetStyle(Style style) { Style = style?.Copy(); }

@@ -42,12 +42,13 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 
 			ParserStates currentState = ParserStates.NOTHING;
 			try {
-				FileStream xmlStream = new FileStream (infile, FileMode.Open);
+				FileStream xmlStream = new FileStream (infile, FileMode.Open, FileAccess.Read);
 
 				// When a callback is set, this first pass counts the elements and rewinds the
 				// stream; without a callback it returns true and leaves the stream untouched.
 				if (TellAmountOfNodes(ref xmlStream)) {
-					using (XmlReader reader = XmlReader.Create (xmlStream)) {
+					// The reader closes the stream when it is disposed.
+					using (XmlReader reader = XmlReader.Create (xmlStream, new XmlReaderSettings { CloseInput = true })) {
 
 						try {
 							while (reader.Read ()) {
@@ -70,10 +71,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 											if (reader.HasAttributes) {
 												String sheetName = reader.GetAttribute ("name");
 												// A sheet element with attributes but no name
-												// attribute makes GetAttribute return null, and
-												// Length then throws; that is caught by the outer
-												// handler and the export stops.
-												if (sheetName.Length > 0) {
+												// attribute keeps the default sheet name.
+												if (sheetName != null && sheetName.Length > 0) {
 													// Sheet names are capped at 31 characters, Excel's
 													// limit.
 													if (sheetName.Length > 31) {
@@ -95,7 +94,6 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 												}
 											}
 
-											book.Worksheets [this.worksheetIndex].AutoFitColumns ();
 											currentState = ParserStates.SHEET;
 											cells = book.Worksheets [this.worksheetIndex].Cells;
 											// The row starts at -1 because each row element
@@ -208,12 +206,12 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 										String val = reader.Value.Trim (charsToTrim);
 										// Text is cut to the format's cell limit: 32767 characters
 										// for Excel and 65535 for Calc.
-										if(format == SpreadSheetFormats.EXCEL && val.Length >= 32767) {
+										if(format == SpreadSheetFormats.EXCEL && val.Length > 32767) {
 											val = val.Remove(32767);
 											if(callback != null)
 												callback.warning("removed characters from cell exceding the 32767 maximum of Excel format");
 										}
-										else if(format == SpreadSheetFormats.OPENOFFICE && val.Length >= 65535) {
+										else if(format == SpreadSheetFormats.OPENOFFICE && val.Length > 65535) {
 											val = val.Remove(65535);
 											if(callback != null)
 												callback.warning("removed characters from cell exceding the 65535 maximum of Calc format");
@@ -243,11 +241,11 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 											break;
 										case (int)SpreadSheetCellTypes.CellTypeInteger:
 											try {
-												// Only a FormatException is caught here; an overflow
-												// goes to the outer handler and ends the export.
+												// A number beyond the 32-bit range is reported like a
+												// wrong format and the cell stays empty.
 												int intVal = Convert.ToInt32 (val);
 												cells [currentRow, currentCol].PutValue (intVal);
-											} catch (FormatException e) {
+											} catch (Exception e) when (e is FormatException || e is OverflowException) {
 												Console.WriteLine ("exceptionInfo: wrong format, expected Integer, got :" + val);
 												Console.WriteLine ("exception message " + e.Message);
 											}
@@ -263,8 +261,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 											break;
 										case (int)SpreadSheetCellTypes.CellTypeCurrency:
 											try {
-												float floatVal = Convert.ToSingle (val, System.Globalization.CultureInfo.InvariantCulture);
-												cells [currentRow, currentCol].PutValue (floatVal);
+												double doubleVal = Convert.ToDouble (val, System.Globalization.CultureInfo.InvariantCulture);
+												cells [currentRow, currentCol].PutValue (doubleVal);
 											} catch (FormatException e) {
 												Console.WriteLine ("exceptionInfo: wrong format, expected float, got :" + val);
 												Console.WriteLine ("exception message " + e.Message);
@@ -303,7 +301,7 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 										Aspose.Cells.Font currentFont = cellStyle.Font;
 										try {
 											currentFont.Color = System.Drawing.ColorTranslator.FromHtml (reader.Value);
-										} catch (FormatException e) {
+										} catch (Exception e) {
 											Console.WriteLine ("exceptionInfo: wrong format at Textcolor, got :" + reader.Value);
 											Console.WriteLine ("exception message " + e.Message);
 										}
@@ -337,6 +335,7 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 										if (xSpan != 1 || ySpan != 1) {
 											if (currentCol + xSpan > columnCount) {
 												cells.InsertColumns (columnCount, currentCol + xSpan - columnCount);
+												columnCount = currentCol + xSpan;
 											}
 											cells.Merge (currentRow, currentCol, ySpan, xSpan);
 										}
@@ -355,6 +354,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 										       reader.Name == "backgroundcolor") {
 										currentState = ParserStates.COL;
 									} else if (reader.Name == "sheet") {
+										// Columns are fitted once the sheet's cells are written.
+										book.Worksheets [this.worksheetIndex].AutoFitColumns ();
 										currentState = ParserStates.NOTHING;
 									}
 									break;
@@ -419,10 +420,13 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 				}
 			} catch (Exception e) {
 
-				// Any failure outside the inner handlers ends up here and is only written to the
-				// console, so the callback gets no status.
+				// Any failure outside the inner handlers ends up here and is written to the
+				// console, and the callback gets status 1.
 				Console.WriteLine ("exceptionInfo: couldn't open xml file:");
 				Console.WriteLine ("exception message " + e.Message);
+
+				if (callback != null)
+					callback.status (1);
 			}
 
 		}
@@ -445,8 +449,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 		CellTypeFloat = 4,
 		CellTypeDate = 15,
 		/// <summary>
-		/// Currency and percentage values are written as floats and take their look from the number
-		/// format.
+		/// Currency values are written as doubles and percentage values as floats; both take their look
+		/// from the number format.
 		/// </summary>
 		CellTypeCurrency = 6, /*examples found gaben dieses format ebenso nicht standard xls verbal
 									also wird float dafuer benutzt*/

@@ -38,7 +38,7 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 						callback.exception (Exceptions.INVALIDCODESNAPPROJECT, em);
 					else
 						Console.WriteLine (em);
-					
+					docStream.Close ();
 					return;
 				}
 					

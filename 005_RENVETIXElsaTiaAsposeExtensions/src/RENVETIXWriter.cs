@@ -27,8 +27,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 			bool xmlFileOK = true;
 			if (callback != null) {
 				int amountNodes = 0;
-				// Disposing this reader also closes the stream, so the later Position reset can
-				// throw, which the caller handles.
+				// Disposing this reader leaves the stream open, so it can be rewound for the real
+				// parse; after a parse error the stream is closed and false is returned.
 				using (XmlReader reader = XmlReader.Create(xmlStream)) {
 					try {
 						while (reader.Read ()) {
@@ -43,7 +43,7 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 						// The stream is closed before the file is opened again, so the offending
 						// line can be read and printed.
 						xmlStream.Close ();
-						using (var stream = File.Open(name, FileMode.Open)) {
+						using (var stream = File.Open(name, FileMode.Open, FileAccess.Read)) {
 							using (var streamReader = new StreamReader (stream)) {
 								string lineToRecover = null;
 								// Reading LineNumber lines leaves the last one read as the line
@@ -60,7 +60,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 					}
 				}
 				callback.setMaxProgress (amountNodes);
-				xmlStream.Position = 0;
+				if (xmlFileOK)
+					xmlStream.Position = 0;
 			}
 			return xmlFileOK;
 		}

@@ -13,7 +13,7 @@ namespace GarsaNo.Tests
     {
         const string Report = "<report><sheet name=\"Name\">"
             + "<row><col><bold/><textcolor>#C00000</textcolor><backgroundcolor>#FFFF00</backgroundcolor><center/>Title</col><col type=\"integer\">42</col><col type=\"float\">2.5</col></row>"
-            + "<row><col type=\"date\">2020-05-01</col><col type=\"currency\">9.99</col><col type=\"percentage\">25</col></row>"
+            + "<row><col type=\"date\">2020-05-01</col><col type=\"currency\">12345678.91</col><col type=\"percentage\">25</col></row>"
             + "<row><col><xspan>2</xspan>wide</col><col></col><col><yspan>2</yspan>tall</col></row>"
             + "<row><col>a</col><col>b</col><col></col></row></sheet>"
             + "<sheet name=\"Name\"><row><col>second</col></row></sheet></report>";
@@ -38,7 +38,7 @@ namespace GarsaNo.Tests
 
             Assert.Equal(new[] { "Name", "Name2" }, new[] { sheet.SheetName, book.GetSheetName(1) });
             Assert.Equal(new[] { "Title", "wide", "tall", "a", "b" }, new[] { cell(0, 0), cell(2, 0), cell(2, 2), cell(3, 0), cell(3, 1) }.Select(c => c.StringCellValue));
-            Assert.Equal(new[] { 42, 2.5, 9.99, 0.25 }, new[] { cell(0, 1), cell(0, 2), cell(1, 1), cell(1, 2) }.Select(c => c.NumericCellValue));
+            Assert.Equal(new[] { 42, 2.5, 12345678.91, 0.25 }, new[] { cell(0, 1), cell(0, 2), cell(1, 1), cell(1, 2) }.Select(c => c.NumericCellValue));
             Assert.Equal(new[] { "0", "#,##0.00", "0%" }, new[] { cell(0, 1), cell(0, 2), cell(1, 2) }.Select(c => c.CellStyle.GetDataFormatString()));
             Assert.True(DateUtil.IsCellDateFormatted(cell(1, 0)));
             Assert.Equal(new DateTime(2020, 5, 1), cell(1, 0).DateCellValue);
@@ -65,7 +65,7 @@ namespace GarsaNo.Tests
                 Assert.Equal("mimetype", zip.Entries[0].FullName);
                 XDocument content = XDocument.Load(zip.GetEntry("content.xml").Open());
                 Assert.Equal(new[] { "Name", "Name2" }, content.Descendants(table + "table").Select(t => (string)t.Attribute(table + "name")));
-                Assert.Equal("string:Title float:42 float:2.5 date:2020-05-01T00:00:00 float:9.99 float:0.25 string:wide string:tall string:a string:b",
+                Assert.Equal("string:Title float:42 float:2.5 date:2020-05-01T00:00:00 float:12345678.91 float:0.25 string:wide string:tall string:a string:b",
                     string.Join(" ", content.Descendants(table + "table").First().Descendants(table + "table-cell").Where(c => c.HasAttributes).Select(c => c.Attribute(office + "value-type").Value + ":"
                         + ((string)c.Attribute(office + "value") ?? (string)c.Attribute(office + "date-value") ?? c.Value))));
             }
@@ -92,10 +92,21 @@ namespace GarsaNo.Tests
         public void TextUsesTheDelimiterTakesLaterSheetsAndGoesOnPastAWrongInteger()
         {
             string output = Path.Combine(Run.Folder(), "out.csv");
-            string printed = Export("<report><sheet name=\"S\"><row><col>a,b</col><col type=\"integer\">x</col><col type=\"float\">1.5</col></row>"
+            string printed = Export("<report><sheet name=\"S\"><row><col>a,b</col><col type=\"integer\">x</col><col type=\"float\">1.5</col><col type=\"integer\">3000000000</col></row>"
                 + "<row><col>c \"d\"</col></row></sheet><sheet name=\"T\"><row><col>e</col></row></sheet></report>", "writeCVS", output, "delimiter=,");
             Assert.Contains("exceptionInfo: wrong format, expected Integer, got :x", printed);
-            Assert.Equal(new[] { "\"a,b\",,1.5", "\"c \"\"d\"\"\",,", "e,," }, File.ReadAllLines(output));
+            Assert.Contains("exceptionInfo: wrong format, expected Integer, got :3000000000", printed);
+            Assert.Equal(new[] { "\"a,b\",,1.5,", "\"c \"\"d\"\"\",,,", "e,,," }, File.ReadAllLines(output));
+        }
+
+        [Fact]
+        public void BrokenOrMissingXmlEndsWithStatusOne()
+        {
+            string output = Path.Combine(Run.Folder(), "out.xls");
+            string printed = Export("<report><sheet><row></sheet></report>", "writeExcel", output);
+            Assert.Contains(": return: 1", printed);
+            Assert.DoesNotContain("couldn't open xml file", printed);
+            Assert.Contains(": return: 1", Run.Main(output + ".xml", Run.Folder(), "writeExcel='" + output + "'"));
         }
     }
 }
