@@ -274,14 +274,14 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
                 }
                 else
                 {
-                    stripped_content.Append(lastchar);
-                    nat_content.Append(WebUtility.HtmlEncode(lastchar));
                     if (hasNewline)
                     {
                         nat_content.Append("<br/>");
                         rufzeichen++;
                         hasNewline = false;
                     }
+                    stripped_content.Append(lastchar);
+                    nat_content.Append(WebUtility.HtmlEncode(lastchar));
                 }
             }
 

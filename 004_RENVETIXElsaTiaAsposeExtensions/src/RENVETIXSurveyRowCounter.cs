@@ -51,6 +51,10 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
                 {
                     callback?.exception(Exceptions.PROTECTED);
                 }
+                else
+                {
+                    callback?.exception(Exceptions.ERROR, cex.Message);
+                }
                 result = false;
             }
             if (result)

@@ -57,7 +57,8 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
 
         /// <summary>
         /// CSV and ODS input is first re-saved as an .xls file in the output directory, because
-        /// both the row counter and the parsing pass load the workbook from a file path.
+        /// both the row counter and the parsing pass load the workbook from a file path; the file is
+        /// removed once the rows are imported.
         /// </summary>
         public void Convert(string infile, string outDir, char separator)
         {
@@ -126,11 +127,15 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
             }
             catch (CellsException cex)
             {
-                // The exception is matched on its exact message text, so a password prompt worded
-                // differently ends the run without the callback.
+                // The password prompt is matched on its exact message text; any other failure is
+                // reported with its message.
                 if (cex.Message == "Please provide password for the Workbook file.")
                 {
                     callback?.exception(Exceptions.PROTECTED);
+                }
+                else
+                {
+                    callback?.exception(Exceptions.ERROR, cex.Message);
                 }
                 return;
             }
@@ -141,6 +146,11 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
             if (currentRow > 0 && isValidRow)
             {
                 currentPD.export(outdir);
+            }
+            // The temporary .xls of a CSV or ODS survey is not kept beside the documents.
+            if (extension == ".CSV" || extension == ".ODS")
+            {
+                File.Delete(infile);
             }
 
             if (callback != null)
@@ -257,8 +267,10 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
             {
                 formulaCount++;
             }
-            // stringCount rises for every cell, whatever its type.
-            stringCount++;
+            if (cell.Type == CellValueType.IsString)
+            {
+                stringCount++;
+            }
 
             if (currentRow == 0)
             {
@@ -275,6 +287,11 @@ namespace RENVETIX.ElsaTia.AsposeExtensions
                     // A header starting with "<" gives an ignored column.
                     if (value == null || value.Length == 0 || value.StartsWith("<")) {
                         headers[cell.Column].type = cellType.IGNORE;
+                        // An empty header has no prefix to skip.
+                        if (value.Length == 0)
+                        {
+                            prefixLength = 0;
+                        }
                     } else if (value.StartsWith("!")) {
                         headers[cell.Column].type = cellType.PDNAME;
                     } else if (value.StartsWith("^")) {

@@ -88,9 +88,9 @@ namespace GarsaNo.Tests
         public void XlsAndCommaCsvWithItsEncodingImport()
         {
             string source = Source("survey.xls"), work;
-            using (var file = File.Create(source)) Book(new[] { "!name", "&date", "score", "sum" }, "Cara", new DateTime(2021, 3, 4), 2.5, "=1+2").Write(file);
+            using (var file = File.Create(source)) Book(new[] { "!name", "&date", "score", "sum", "" }, "Cara", new DateTime(2021, 3, 4), 2.5, "=1+2", "x").Write(file);
             XElement[] documents;
-            Assert.Contains("cells: 8, strings: 8, formulas: 1", Import(source, out work, out documents, "survey"));
+            Assert.Contains("cells: 10, strings: 7, formulas: 1", Import(source, out work, out documents, "survey"));
             Assert.Equal(new[] { "Cara", "2021-03-04T00:00:00" }, Attributes(documents.Single(), "name", "cDate"));
             Assert.Equal(new[] { "2.5", "3" }, Names(documents[0], "quotations"));
 
